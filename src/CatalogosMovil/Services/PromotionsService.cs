@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using CatalogosMovil.Models;
+using CatalogosMovil.Services.Sqlite;
+using Newtonsoft.Json.Linq;
+using Controls.UserDialogs.Maui;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Controls;
+
+namespace CatalogosMovil.Services
+{
+    class PromotionsService
+    {
+        private SqliteServicePromotions _sqliteServicePromotions = new SqliteServicePromotions();
+        private string APP_KEY = new Helpers.HelperFunctions().APP_KEY;        
+        private Helpers.HelperFunctions helpers = new Helpers.HelperFunctions();
+        /// <summary>
+        /// Synchronous promotion sync with a loading dialog. It deletes local categories,
+        /// promotions and details that are absent from the server, then stores every category with
+        /// its promotions and downloads their images. The catalogos label is not used.
+        /// </summary>
+        public void DownloadPromotions(Label catalogos)
+        {
+            var profileInfo = Microsoft.Maui.Networking.Connectivity.Current;
+            if (profileInfo.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
+            {
+                // Dialog updates are marshalled to the main thread because this method blocks on
+                // network I/O and may run off the UI thread.
+                MainThread.BeginInvokeOnMainThread(() =>
+                {
+                    Controls.UserDialogs.Maui.UserDialogs.Instance.ShowLoading("Cargando");
+                });
+
+                using (var webClient = new System.Net.WebClient())
+                {
+                    webClient.Encoding = Encoding.UTF8;
+                    webClient.Headers.Add("X-App-API-Key", APP_KEY);
+                    var result = webClient.DownloadString(new Uri("https://catalogs-api.example/api2/PromotionApp"));
+                    MainThread.BeginInvokeOnMainThread(() =>
+                    {
+                        Controls.UserDialogs.Maui.UserDialogs.Instance.Loading("Descargando promociones...");
+                    });
+
+                    if (!result.Contains("Object not found"))
+                    {
+                        var jsonArray = JArray.Parse(result);
+
+                        var categoriesDeleteds = "";
+                        var PromotionsDeleteds = "";
+                        var DetailsDeleteds = "";
+                        var categories_deleteds = new List<int>();
+                        var promotions_deleteds = new List<int>();
+                        var details_deleteds = new List<int>();
+
+                        // Collects the Ids at all three levels. Each Id is followed by a comma,
+                        // and the trailing commas are trimmed further down.
+                        foreach (var obj in jsonArray)
+                        {
+                            categoriesDeleteds = categoriesDeleteds + obj["Id"]?.ToString() + ",";
+                            categories_deleteds.Add(System.Convert.ToInt32(obj["Id"].ToString()));
+
+                            foreach (var item in obj["PromotionsApp"])
+                            {
+                                PromotionsDeleteds = PromotionsDeleteds + item["Id"]?.ToString() + ",";
+                                promotions_deleteds.Add(System.Convert.ToInt32(item["Id"].ToString()));
+                                foreach (var detail in item["PromotionsDetails"])
+                                {
+                                    DetailsDeleteds = DetailsDeleteds + detail["Id"]?.ToString() + ",";
+                                    details_deleteds.Add(System.Convert.ToInt32(detail["Id"].ToString()));
+                                }
+                            }
+                        }
+
+                        categoriesDeleteds = categoriesDeleteds.Trim(',');
+                        PromotionsDeleteds = PromotionsDeleteds.Trim(',');
+                        DetailsDeleteds = DetailsDeleteds.Trim(',');
+
+                        // Details, promotions and categories are passed to DeleteCat in that
+                        // order, child level first.
+                        _sqliteServicePromotions.DeleteCat(DetailsDeleteds, PromotionsDeleteds, categoriesDeleteds);
+
+                        for (int i = 0; i <= jsonArray.Count - 1; i++)
+                        {
+                            var promoCategory = new PromotionCategory();
+                            var promotions = new List<Promotion>();
+
+                            promoCategory.Id = System.Convert.ToInt32(jsonArray[i]["Id"].ToString());
+                            promoCategory.Name = jsonArray[i]["Name"].ToString();
+                            promoCategory.Order = System.Convert.ToInt32(jsonArray[i]["Order"].ToString());
+                            promoCategory.UrlBanner = jsonArray[i]["BannerUrl"].ToString();
+                            promoCategory.UrlBannerMobile = jsonArray[i]["BannerUrlMobile"].ToString();
+                            // This lambda captures promoCategory; a new one is created on each
+                            // iteration, so the name shown is the current one.
+                            MainThread.BeginInvokeOnMainThread(() =>
+                            {
+                                Controls.UserDialogs.Maui.UserDialogs.Instance.Loading("Descargando " + promoCategory.Name);
+                            });
+
+                            int j = 0;
+                            foreach (var itemPromo in jsonArray[i]["PromotionsApp"])
+                            {
+                                // The lambda captures j and i, which change before the queued
+                                // callback may run. The displayed counter can therefore lag or
+                                // show later values, and i may go out of range by the time it
+                                // runs.
+                                MainThread.BeginInvokeOnMainThread(() =>
+                                {
+                                    Controls.UserDialogs.Maui.UserDialogs.Instance.Loading("Descargando " + promoCategory.Name + "(" + (j) + "/" + jsonArray[i]["PromotionsApp"].Count() + ")");
+                                });
+
+                                List<PromotionDetail> details = new List<PromotionDetail>();
+                                foreach (var detail in itemPromo["PromotionsDetails"])
+                                {
+                                    details.Add(new PromotionDetail()
+                                    {
+                                        Id = System.Convert.ToInt32(detail["Id"].ToString()),
+                                        Description = detail["Description"].ToString(),
+                                        Order = System.Convert.ToInt32(detail["Order"].ToString()),
+                                        PromotionId = System.Convert.ToInt32(detail["PromotionId"].ToString())
+                                    });
+                                }
+
+                                var folderName = itemPromo["Name"].ToString().Replace(" ", "");
+                                // Every promotion image goes into the single "Promos" folder. Two
+                                // promotions whose names are equal once spaces are removed share a
+                                // path, and one overwrites the other.
+                                var localPathPromo = helpers.GetLocalPath(folderName + "-promo", "Promos");
+
+                                promotions.Add(new Promotion()
+                                {
+                                    Id = System.Convert.ToInt32(itemPromo["Id"].ToString()),
+                                    Name = itemPromo["Name"].ToString(),
+                                    ImageUrl = itemPromo["ImageUrl"].ToString(),
+                                    Order = System.Convert.ToInt32(itemPromo["Order"].ToString()),
+                                    PromotionDetails = details,
+                                    Public = System.Convert.ToBoolean(itemPromo["Publica"].ToString()),
+                                    LocalUrl = localPathPromo,
+                                    PromotioncategoryId = promoCategory.Id
+                                });
+
+                                helpers.DownloadImages(itemPromo["ImageUrl"].ToString(), localPathPromo);
+                                j++;
+                            }
+
+                            promoCategory.Promotions = promotions;
+                            try
+                            {
+                                _sqliteServicePromotions.Insert(promoCategory);
+                            }
+                            catch (Exception e)
+                            {
+                                throw e;
+                            }
+                        }
+                    }
+                }
+
+                // HideHud runs only on the path where no exception was thrown. If an exception
+                // escapes earlier, the loading dialog stays on screen.
+                MainThread.BeginInvokeOnMainThread(() =>
+                {
+                    Controls.UserDialogs.Maui.UserDialogs.Instance.HideHud();
+                });
+            }
+        }
+
+        /// <summary>
+        /// Request a la Api para obtener los json de las promociones
+        /// </summary>
+        /// <returns></returns>
+        public JToken getPromos()
+        {
+            var profileInfo = Microsoft.Maui.Networking.Connectivity.Current;
+            if (profileInfo.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
+            {
+                using (var webClient = new System.Net.WebClient())
+                {
+                    webClient.Encoding = Encoding.UTF8;
+                    webClient.Headers.Add("X-App-API-Key", APP_KEY);
+                    var result = webClient.DownloadString(new Uri("https://catalogs-api.example/api2/PromotionApp"));
+                    if (!result.Contains("Object not found"))
+                    {
+                        var jsonArray = JArray.Parse(result);
+
+                        return jsonArray;
+                    }
+                }
+            }
+            else
+            {
+                Controls.UserDialogs.Maui.UserDialogs.Instance.Alert("Ha ocurrido un error, por favor intentelo mas tarde.");
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Request a la Api para obtener los json de las promociones
+        /// </summary>
+        /// <returns></returns>
+        public JToken getPromoDetail(int id, int promo_id)
+        {
+            var profileInfo = Microsoft.Maui.Networking.Connectivity.Current;
+            if (profileInfo.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
+            {
+                using (var webClient = new System.Net.WebClient())
+                {
+                    webClient.Encoding = Encoding.UTF8;
+                    webClient.Headers.Add("X-App-API-Key", APP_KEY);
+                    var result = webClient.DownloadString(new Uri("https://catalogs-api.example/api2/PromotionApp"));
+                    if (!result.Contains("Object not found"))
+                    {
+                        var jsonArray = JArray.Parse(result);
+                        var categoryRequested = jsonArray.Where(x => (string)x.SelectToken("Id") == promo_id.ToString()).FirstOrDefault();
+                        var promotionRequested = categoryRequested["PromotionsApp"].Where(x => (string)x.SelectToken("Id") == id.ToString()).FirstOrDefault();
+
+                        return promotionRequested;
+                    }
+                }
+            }
+            else
+            {
+                Controls.UserDialogs.Maui.UserDialogs.Instance.Alert("Ha ocurrido un error, por favor intentelo mas tarde.");
+            }
+
+            return null;
+        }
+    }
+}

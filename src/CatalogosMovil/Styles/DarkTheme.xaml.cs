@@ -1,0 +1,12 @@
+namespace CatalogosMovil.Styles
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DarkTheme : ResourceDictionary
+    {
+        public DarkTheme()
+        {
+            // Loads the XAML colours and styles; without it the dictionary stays empty.
+            InitializeComponent();
+        }
+    }
+}
