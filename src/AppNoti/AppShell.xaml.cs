@@ -3,7 +3,6 @@ using CatalogosMovil.Services.Sqlite;
 using CatalogosMovil.Services;
 using CatalogosMovil;
 using CatalogosMovil.Models;
-using CatalogosMovil.ViewModels;
 using CatalogosMovil.Views;
 using Raltezo;
 

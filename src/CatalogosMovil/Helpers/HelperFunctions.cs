@@ -16,9 +16,32 @@ namespace CatalogosMovil.Helpers
         private SqliteServiceSettings _sqliteServiceSettings = new();
 
         public string APP_KEY { get; set; } = "YOUR_APP_API_KEY";
+        public string ESTAFETA_SUSCRIBER_ID { get; set; } = "YOUR_ESTAFETA_SUSCRIBER_ID";
+        public string ESTAFETA_LOGIN { get; set; } = "YOUR_ESTAFETA_LOGIN";
+        public string ESTAFETA_PASSWORD { get; set; } = "YOUR_ESTAFETA_PASSWORD";
+        public string DHL_SITE_ID { get; set; } = "YOUR_DHL_SITE_ID";
+        public string DHL_PASSWORD { get; set; } = "YOUR_DHL_PASSWORD";
 
         public async void OpenWhatsApp(object sender, EventArgs e)
         {
+            try
+            {
+                var number = new string(((Label)sender).Text.Where(char.IsDigit).ToArray());
+                await Launcher.OpenAsync(new Uri("whatsapp://send?phone=" + number));
+            }
+            catch (ArgumentNullException anEx)
+            {
+                // Number was null
+                await UserDialogs.Instance.AlertAsync("Formato del numero erroneo.", "Error", "OK");
+            }
+            catch (FeatureNotSupportedException ex)
+            {
+                await UserDialogs.Instance.AlertAsync($"No soportado en este teléfono.", "Error", "OK");
+            }
+            catch (Exception ex)
+            {
+                await UserDialogs.Instance.AlertAsync($"Ocurrio un error inesperado, inentelo mas tarde.", "Error", "OK");
+            }
         }
         public async Task PlacePhoneCallAsync(string number)
         {

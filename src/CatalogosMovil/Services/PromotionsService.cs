@@ -101,13 +101,12 @@ namespace CatalogosMovil.Services
                             int j = 0;
                             foreach (var itemPromo in jsonArray[i]["PromotionsApp"])
                             {
-                                // The lambda captures j and i, which change before the queued
-                                // callback may run. The displayed counter can therefore lag or
-                                // show later values, and i may go out of range by the time it
-                                // runs.
+                                // The counter is copied before queuing, since j and i change
+                                // before the queued callback runs.
+                                var progress = "(" + j + "/" + jsonArray[i]["PromotionsApp"].Count() + ")";
                                 MainThread.BeginInvokeOnMainThread(() =>
                                 {
-                                    Controls.UserDialogs.Maui.UserDialogs.Instance.Loading("Descargando " + promoCategory.Name + "(" + (j) + "/" + jsonArray[i]["PromotionsApp"].Count() + ")");
+                                    Controls.UserDialogs.Maui.UserDialogs.Instance.Loading("Descargando " + promoCategory.Name + progress);
                                 });
 
                                 List<PromotionDetail> details = new List<PromotionDetail>();

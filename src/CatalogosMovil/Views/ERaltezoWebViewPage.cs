@@ -1,6 +1,5 @@
 using Controls.UserDialogs.Maui;
 using Raltezo.Views.WebViews;
-using CommunityToolkit.Maui.Views;
 using CatalogosMovil.Services.Sqlite;
 using Microsoft.Maui.Devices;
 using System;

@@ -1,4 +1,5 @@
 using Raltezo.Views.WebViews;
+using HybridWebView = Raltezo.Views.WebViews.HybridWebView;
 using CatalogosMovil.Services.Sqlite;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;

@@ -13,6 +13,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using File = System.IO.File;
 using Path = System.IO.Path;
+using Page = CatalogosMovil.Models.Page;
 using System.Data.Common;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui;

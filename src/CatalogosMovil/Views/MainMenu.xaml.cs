@@ -5,7 +5,6 @@ using CatalogosMovil.Models;
 using CatalogosMovil.Services;
 using CatalogosMovil.Services.Sqlite;
 using CatalogosMovil.Views;
-using CommunityToolkit.Maui.Extensions;
 using Controls.UserDialogs.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;

@@ -1,9 +1,7 @@
 using CatalogosMovil.Services;
 using CatalogosMovil.Services.Sqlite;
-using CatalogosMovil.Services.Sqlite.Models;
 using System.Security.Cryptography;
 using CatalogosMovil.Helpers;
-using CatalogosMovil.ViewModels;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Networking;
 using Newtonsoft.Json.Linq;
@@ -260,8 +258,7 @@ public class Pedido : ContentPage
             layoutPayNetWA.Orientation = StackOrientation.Horizontal;
             layoutPayNetWA.Children.Add(new Image { Source = "wa_icon.png", WidthRequest = 20, HeightRequest = 20 });
             TapGestureRecognizer tapGestureWA = new TapGestureRecognizer();
-            // The WhatsApp handler takes no number from this label. What it opens is decided
-            // entirely inside HelperFunctions.OpenWhatsApp.
+            // The WhatsApp handler opens a chat with the tapped label's number.
             tapGestureWA.Tapped += helperFunctions.OpenWhatsApp;
             Label labelWAs = new Label { Text = "33-0000-0000", FontSize = 13, TextColor = Colors.Blue };
             labelWAs.GestureRecognizers.Add(tapGestureWA);

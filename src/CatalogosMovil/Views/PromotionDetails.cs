@@ -12,6 +12,7 @@ using ScrollView = Microsoft.Maui.Controls.ScrollView;
 
 namespace CatalogosMovil.Views;
 
+[QueryProperty(nameof(_id), "id")]
 public class PromotionDetails : ContentPage
 {
     public int _id { get; set; }

@@ -1,9 +1,6 @@
 using AppNoti;
 using CatalogosMovil.Interfaces;
-using CatalogosMovil.Services.Pages.Interface;
 using CatalogosMovil.Services.Sqlite;
-using CatalogosMovil.Views.WebViews;
-using Raltezo.ViewModels;
 using Raltezo.Views.WebViews;
 using Newtonsoft.Json;
 using System;

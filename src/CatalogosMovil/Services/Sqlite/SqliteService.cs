@@ -9,6 +9,8 @@ using SQLite;
 using SQLiteNetExtensions;
 using SQLiteNetExtensions.Extensions;
 using Microsoft.Maui.Controls;
+using Lock = CatalogosMovil.Helpers.Lock;
+using Page = CatalogosMovil.Models.Page;
 
 namespace CatalogosMovil.Services.Sqlite
 {

@@ -1,0 +1,6 @@
+namespace CatalogosMovil.Helpers
+{
+    public sealed class AsyncLock
+    {
+    }
+}

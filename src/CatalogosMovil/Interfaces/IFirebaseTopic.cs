@@ -1,0 +1,8 @@
+namespace CatalogosMovil.Interfaces
+{
+    public interface IFirebaseTopic
+    {
+        void SubscribeToTopic(string topic);
+        void UnSubscribeToTopic(string topic);
+    }
+}

@@ -1,0 +1,7 @@
+namespace CatalogosMovil.Interfaces
+{
+    public interface IMessages
+    {
+        void ShortAlert(string message);
+    }
+}

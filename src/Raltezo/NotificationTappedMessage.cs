@@ -1,0 +1,5 @@
+namespace Raltezo;
+
+public class NotificationTappedMessage
+{
+}

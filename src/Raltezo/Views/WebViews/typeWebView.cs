@@ -1,0 +1,7 @@
+namespace Raltezo.Views.WebViews;
+
+public enum typeWebView
+{
+    Afiliate,
+    Login
+}
