@@ -212,7 +212,8 @@ namespace CatalogosMovil.Services
                     if (!result.Contains("Object not found"))
                     {
                         var jsonArray = JArray.Parse(result);
-                        var categoryRequested = jsonArray.Where(x => (string)x.SelectToken("Id") == promo_id.ToString()).FirstOrDefault();
+                        // Without a category id (route promotiondetails?id=) the category holding the promotion is used.
+                        var categoryRequested = jsonArray.Where(x => promo_id == 0 ? x["PromotionsApp"].Any(p => (string)p.SelectToken("Id") == id.ToString()) : (string)x.SelectToken("Id") == promo_id.ToString()).FirstOrDefault();
                         var promotionRequested = categoryRequested["PromotionsApp"].Where(x => (string)x.SelectToken("Id") == id.ToString()).FirstOrDefault();
 
                         return promotionRequested;

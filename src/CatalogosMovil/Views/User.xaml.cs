@@ -316,8 +316,7 @@ public partial class User : ContentPage
 
             }
 
-            // imageAvatar carries the tap handler that opens the change-photo sheet, but it is
-            // never added to any layout in this method, so it has no on-screen presence here.
+            // imageAvatar carries the tap handler that opens the change-photo sheet.
             imageAvatar.GestureRecognizers.Add(gestureRecognizer);
             imageAvatar.VerticalOptions = LayoutOptions.End;
             imageAvatar.HorizontalOptions = LayoutOptions.End;
@@ -326,6 +325,7 @@ public partial class User : ContentPage
             imageAvatar.Source = "camera.png";
             gridAvatar.Children.Add(activityIndicator);
             gridAvatar.Children.Add(image);
+            gridAvatar.Children.Add(imageAvatar);
 
             NetworkAccess accessType = Connectivity.NetworkAccess;
 
@@ -555,6 +555,7 @@ public partial class User : ContentPage
 
             frameViewCard.Content = stackViewCard;
             stackLayout.Children.Add(frameViewCard);
+            stackLayout.Children.Add(btnLogout);
             scrollView.Content = stackLayout;
         }
         else
