@@ -359,10 +359,10 @@ public static class Api
             bool pub = n!["Publica"]?.GetValueKind() == JsonValueKind.True;
             if (!pub)
             {
-                if (u == null) continue;
+                // A notice that names users or categories goes to them alone; one that names none goes to everyone.
                 var to = Arr(n, "afiliados").Select(x => x!.ToString()).ToList();
                 var cats = Arr(n, "categories").Select(x => x!.ToString()).ToList();
-                if ((to.Count > 0 || cats.Count > 0) && !to.Contains(Str(u, "afiliado")) && !cats.Contains(Str(u, "category"))) continue;
+                if ((to.Count > 0 || cats.Count > 0) && (u == null || (!to.Contains(Str(u, "afiliado")) && !cats.Contains(Str(u, "category"))))) continue;
             }
             var w = When(n);
             int h = w.Hour % 12 == 0 ? 12 : w.Hour % 12;

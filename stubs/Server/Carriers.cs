@@ -37,7 +37,8 @@ static class Carriers
             result.ErrorCode = "0";
             result.ErrorCodeDescriptionSPA = "";
             result.ErrorCodeDescriptionENG = "";
-            var events = Arr(s, "events").Select(e => new History
+            // Carriers list the history most recent first.
+            var events = Arr(s, "events").OrderByDescending(e => Str(e, "at")).Select(e => new History
             {
                 EventDateTime = Str(e, "at"), EventId = Str(e, "id"),
                 EventDescriptionSPA = Str(e, "description"), EventDescriptionENG = Str(e, "descriptionENG"),
@@ -109,7 +110,7 @@ static class Carriers
                 Shipper = new Shipper { City = Str(s["origin"], "city"), CountryCode = "MX" },
                 Consignee = new Consignee { City = Str(s["destination"], "city"), DivisionCode = Str(s["destination"], "division"), CountryCode = "MX" },
                 ShipperReference = new ShipperReference { ReferenceID = Str(s, "reference") },
-                ShipmentEvent = Arr(s, "events").Select(e =>
+                ShipmentEvent = Arr(s, "events").OrderByDescending(e => Str(e, "at")).Select(e =>
                 {
                     var at = Str(e, "at").Split(' ', 2);
                     return new ShipmentEvent
