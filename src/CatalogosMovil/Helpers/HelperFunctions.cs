@@ -24,30 +24,19 @@ namespace CatalogosMovil.Helpers
 
         public async void OpenWhatsApp(object sender, EventArgs e)
         {
-            try
-            {
-                var number = new string(((Label)sender).Text.Where(char.IsDigit).ToArray());
-                await Launcher.OpenAsync(new Uri("whatsapp://send?phone=" + number));
-            }
-            catch (ArgumentNullException anEx)
-            {
-                // Number was null
-                await UserDialogs.Instance.AlertAsync("Formato del numero erroneo.", "Error", "OK");
-            }
-            catch (FeatureNotSupportedException ex)
-            {
-                await UserDialogs.Instance.AlertAsync($"No soportado en este teléfono.", "Error", "OK");
-            }
-            catch (Exception ex)
-            {
-                await UserDialogs.Instance.AlertAsync($"Ocurrio un error inesperado, inentelo mas tarde.", "Error", "OK");
-            }
+            // The tapped label's number, digits only, as the dialler is given it.
+            await OpenContactAsync(() => Launcher.OpenAsync(new Uri("whatsapp://send?phone=" + new string(((Label)sender).Text.Where(char.IsDigit).ToArray()))));
         }
         public async Task PlacePhoneCallAsync(string number)
         {
+            await OpenContactAsync(() => { PhoneDialer.Open(number); return Task.CompletedTask; });
+        }
+
+        private async Task OpenContactAsync(Func<Task> open)
+        {
             try
             {
-                PhoneDialer.Open(number);
+                await open();
             }
             catch (ArgumentNullException anEx)
             {
