@@ -470,6 +470,8 @@ public static class Api
             ? "<form id=\"formLogin\" method=\"post\"><input id=\"username\" name=\"username\"><input id=\"password\" name=\"password\" type=\"password\">" +
               "<input id=\"IsInApp\" name=\"IsInApp\" type=\"hidden\"><input id=\"IsOnlyPublic\" name=\"IsOnlyPublic\" type=\"hidden\"><button>Iniciar sesión</button></form>"
             : "<p>Página de muestra del servicio simulado.</p>";
+        // Like any web shop, the site gives each new visitor a session cookie.
+        if (!c.Request.Cookies.ContainsKey("sesion")) c.Response.Cookies.Append("sesion", Guid.NewGuid().ToString("N"));
         c.Response.ContentType = "text/html; charset=utf-8";
         return c.Response.WriteAsync($"<!DOCTYPE html><html lang=\"es\"><head><meta charset=\"utf-8\"><title>{where}</title></head><body><h1>{where}</h1>{body}</body></html>");
     }
