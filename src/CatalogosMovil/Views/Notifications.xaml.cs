@@ -56,8 +56,7 @@ public partial class Notifications : ContentPage
                     HorizontalOptions = LayoutOptions.CenterAndExpand
                 };
 
-                // Setting Content replaces the StackLayout that holds listView, so once the empty
-                // label shows, pull-to-refresh can no longer be reached on this page instance.
+                // Setting Content replaces the StackLayout that holds listView until notices arrive.
                 MainThread.BeginInvokeOnMainThread(new Action(() =>
                 {
                     Content = emptyView;
@@ -67,6 +66,7 @@ public partial class Notifications : ContentPage
             {
                 MainThread.BeginInvokeOnMainThread(new Action(() =>
                 {
+                    Content = (View)listView.Parent;
                     listView.ItemsSource = data;
                 }));
             }

@@ -643,6 +643,8 @@ public partial class User : ContentPage
         setting.Status = 1;
         settings.Insert(setting);
 
+        // The shell is rebuilt for the stored status, as the Cerrar Sesión menu item does.
+        Application.Current.MainPage = new AppNoti.AppShell(false, false);
     }
 
 }

@@ -1,0 +1,42 @@
+namespace CatalogosMovil.Tests;
+
+/// <summary>Bot: card replies, links in text replies, the fallback report, empty input and no connection.</summary>
+public class BotRules : AppTest
+{
+    public BotRules(AppFixture f) : base(f) { }
+
+    List<string> Ask(string question) => Items(Last("menu Asistente", "type Haz tu consulta " + question, "send Haz tu consulta")).Skip(2).SkipLast(2).ToList();
+
+    [Fact]
+    public void A_card_reply_shows_image_title_and_subtitle_and_its_button_opens_the_link()
+    {
+        Fresh();
+        Assert.Equal(new[] { "image: https://cdn.example/bot/otono-invierno.jpg", "label: Otoño Invierno 2026", "label: La nueva temporada ya está aquí.", "label: <icon f35d> (tap)", "label: Ver catálogo" },
+            Ask("cual es el catalogo vigente"));
+        Assert.Contains("open: https://catalogos.example/catalogo/otono-invierno-2026\n", Run("tap 6"));
+    }
+
+    [Fact]
+    public void A_link_in_a_text_reply_becomes_click_aqui()
+    {
+        Fresh(d => d["bot"]["intents"][1]["texts"][0] = "Llena tu solicitud en https://www.yumpu.com/afiliate/solicitud y te llamamos.");
+        Assert.Equal(new[] { "label: Llena tu solicitud en click aquí y te llamamos. " }, Ask("quiero afiliarme"));
+    }
+
+    [Fact]
+    public void An_unknown_question_is_reported_and_gets_the_fallback_reply()
+    {
+        Fresh();
+        Assert.Equal(new[] { "label: Disculpa, no entendí tu pregunta. ¿Puedes escribirla de otra forma?" }, Ask("venden mascotas"));
+        Assert.Contains("venden mascotas", Get("https://catalogs-api.example/_standin/log")["unknownQuestions"].AsArray().Select(q => (string)q));
+    }
+
+    [Fact]
+    public void Empty_input_is_ignored_and_offline_gets_an_apology()
+    {
+        Fresh();
+        Assert.Equal(3, Items(Last("menu Asistente", "send Haz tu consulta")).Count);
+        Run("offline");
+        Assert.Equal(new[] { "label: Lo siento, pero no puedo ayudarte si no estas conectado/a a internet." }, Ask("hola"));
+    }
+}
