@@ -260,8 +260,8 @@ public class TrackingOrders : ContentPage
 
         ShipmentInfo shipment = info.ShipmentInfo;
         List<ShipmentEvent> events = shipment?.ShipmentEvent ?? new List<ShipmentEvent>();
-        // The status is the latest event's description; equal times keep the reply's order.
-        ShipmentEvent last = events.OrderByDescending(ev => ev.Date + " " + ev.Time).FirstOrDefault();
+        // The reply lists the events most recent first; the status is the latest one's description.
+        ShipmentEvent last = events.FirstOrDefault();
         lines.Add("Estatus: " + (last?.ServiceEvent?.Description ?? status));
         lines.Add("Origen: " + Place(shipment?.OriginServiceArea?.Description, shipment?.ShipmentDate));
         lines.Add("Destino: " + Place(shipment?.DestinationServiceArea?.Description, shipment?.EstDlvyDate));
