@@ -212,6 +212,10 @@ public class JobTests : AppTest
         Assert.Contains("== Notificaciones (Notifications) ==", Run("menu Catalogos", "notify"));
         Assert.Contains("alert: Sin conexión: Conectate a internet y vuelve a intentarlo.", Run("offline", "menu Catalogos", "menu Notificaciones"));
         Assert.Equal(new[] { "label: No hay conexión", "button: Reintentar" }, Items(Last("ok")));
+        var retried = Last("online", "tap Reintentar");
+        Assert.DoesNotContain("error:", retried);
+        Assert.Equal(2, Items(retried).Count(i => i.StartsWith("row ")));
+        Assert.Contains("back: the app goes to the background", Run("back"));
     }
 
     [Fact]

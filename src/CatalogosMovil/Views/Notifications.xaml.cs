@@ -88,13 +88,10 @@ public partial class Notifications : ContentPage
                 HorizontalOptions = LayoutOptions.Center
             };
 
-            actualizar.Clicked += async (object e, EventArgs s) =>
+            actualizar.Clicked += (object e, EventArgs s) =>
             {
-                var navs = this.Navigation.NavigationStack;
-                await Navigation.PushAsync(new Notifications());
-                // After the push, navs[Count - 2] is the page that was on top before, this one, so
-                // the retry leaves a single Notifications page on the stack.
-                Navigation.RemovePage(navs[navs.Count() - 2]);
+                // Repaints this page in place, so a single Notifications page stays on the stack.
+                Paint();
             };
 
             StackLayout stackLayout = new StackLayout { };
