@@ -57,7 +57,7 @@ static class Carriers
                     PickupData = new PickupData
                     {
                         OriginAcronym = Str(s["origin"], "code"), OriginName = Str(s["origin"], "name"),
-                        PickupDateTime = events.FirstOrDefault()?.EventDateTime ?? "",
+                        PickupDateTime = events.LastOrDefault()?.EventDateTime ?? "",
                     },
                     DeliveryData = new DeliveryData
                     {

@@ -192,7 +192,7 @@ public class JobTests : AppTest
         var items = Items(Last("menu Rastrea tu pedido", "type Número de guía 8055241528464720099314", "tap Rastrear"));
         var shown = items.SkipWhile(i => !i.StartsWith("label: Estatus")).ToList();
         Assert.Equal(("label: Estatus: EN_TRANSITO", "label: Destino: Guadalajara", "label: Historial"), (shown[0], shown[2], shown[3]));
-        Assert.StartsWith("label: Origen: Ciudad de México (", shown[1]);
+        Assert.Equal("label: Origen: Ciudad de México (2026/12/10 10:15)", shown[1]);
         Assert.Equal(new[] { "label: 2026/12/11 07:05 - Llegada a centro de distribución - Guadalajara", "label: 2026/12/10 22:40 - En tránsito hacia el centro de distribución - Querétaro",
             "label: 2026/12/10 10:15 - Recolección en oficina - Ciudad de México" }, shown.Skip(4));
     }
