@@ -62,8 +62,8 @@ public partial class App : Application
         // Any theme other than Dark, Unspecified included, gets WhiteTheme.
         var currentTheme = theme == AppTheme.Dark ? (ResourceDictionary)new DarkTheme() : new WhiteTheme();
 
-        // Unspecified falls through to the black colour even though WhiteTheme was chosen above.
-        if (theme == AppTheme.Light)
+        // Unspecified gets the white colour, as it gets WhiteTheme above.
+        if (theme != AppTheme.Dark)
         {
             WeakReferenceMessenger.Default.Send(new ColorChangedMessage(Color.FromRgb(255, 255, 255)));
         }

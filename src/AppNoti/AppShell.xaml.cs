@@ -58,7 +58,8 @@ public partial class AppShell : Shell
                 blackColor = true;
             }
 
-            // Each message adds another behaviour rather than replacing the previous one.
+            // Each message replaces the previous status bar behaviour.
+            foreach (var old in Behaviors.OfType<CommunityToolkit.Maui.Behaviors.StatusBarBehavior>().ToList()) Behaviors.Remove(old);
             Behaviors.Add(new CommunityToolkit.Maui.Behaviors.StatusBarBehavior
             {
                 StatusBarColor = color,
