@@ -48,15 +48,23 @@ public class HybridWebView : WebView
                         var Password = _sqliteServiceSettings.GetSettingText("Password");
                         var parameters = new NameValueCollection
                         {
+                            { "user", User ?? "" }, { "password", Password ?? "" }
                         };
-                        var responsebytes = client.UploadValues($"https://catalogs.example/api2/Auth?user={Uri.EscapeDataString(User ?? "")}&password={Uri.EscapeDataString(Password ?? "")}", "POST", parameters);
-                        var responsebody = Encoding.UTF8.GetString(responsebytes);
+                        try
+                        {
+                            var responsebytes = client.UploadValues("https://catalogs.example/api2/Auth", "POST", parameters);
+                            var responsebody = Encoding.UTF8.GetString(responsebytes);
 
-                        JArray array = JArray.Parse($"[{responsebody}]");
-                        var Token = Convert.ToString(array[0]["access_token"]);
+                            JArray array = JArray.Parse($"[{responsebody}]");
+                            var Token = Convert.ToString(array[0]["access_token"]);
 
-                        var pattern = new Regex(@"\/\w{32}""");
-                        page = pattern.Replace(page, $"/{Token}\"");
+                            var pattern = new Regex(@"\/\w{32}""");
+                            page = pattern.Replace(page, $"/{Token}\"");
+                        }
+                        catch (WebException)
+                        {
+                            // A sign-in that fails is taken as no connection: the catalog keeps the links it was stored with.
+                        }
                     }
 
 

@@ -37,18 +37,26 @@ public class eRaltezoWebView : WebView
                         var Password = UserSettings.GetSettingText("Password");
                         var parameters = new NameValueCollection
                         {
+                            { "user", User ?? "" }, { "password", Password ?? "" }
                         };
-                        var responsebytes = client.UploadValues($"https://catalogs.example/api2/Auth?user={Uri.EscapeDataString(User ?? "")}&password={Uri.EscapeDataString(Password ?? "")}", "POST", parameters);
-                        var responsebody = Encoding.UTF8.GetString(responsebytes);
-
-                        JArray array = JArray.Parse($"[{responsebody}]");
-                        var Token = Convert.ToString(array[0]["access_token"]);
-
-                        Source = new UrlWebViewSource
+                        try
                         {
-                            Url = $"{URL_BASE}{Token}"
-                        };
-                        HorizontalOptions = LayoutOptions.FillAndExpand;
+                            var responsebytes = client.UploadValues("https://catalogs.example/api2/Auth", "POST", parameters);
+                            var responsebody = Encoding.UTF8.GetString(responsebytes);
+
+                            JArray array = JArray.Parse($"[{responsebody}]");
+                            var Token = Convert.ToString(array[0]["access_token"]);
+
+                            Source = new UrlWebViewSource
+                            {
+                                Url = $"{URL_BASE}{Token}"
+                            };
+                            HorizontalOptions = LayoutOptions.FillAndExpand;
+                        }
+                        catch (WebException)
+                        {
+                            // A sign-in that fails is taken as no connection: the view stays empty.
+                        }
                     }
 
 
