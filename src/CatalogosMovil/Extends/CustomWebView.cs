@@ -23,13 +23,13 @@ namespace CatalogosMovil.Extends
         }
 
         /// <summary>
-        /// Each non-null string value adds another Navigated handler, and the handler writes
-        /// CurrentUrl again, so handlers pile up with every page visited.
+        /// The first string value adds the Navigated handler that keeps CurrentUrl up to date; later
+        /// values, including the ones that handler writes, add none.
         /// </summary>
         private static void OnCurrentUrlChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var webView = bindable as CustomWebView;
-            if (webView != null && newValue is string)
+            if (webView != null && newValue is string && oldValue == null)
             {
                 webView.Navigated += (sender, e) =>
                 {

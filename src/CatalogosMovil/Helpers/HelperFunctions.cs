@@ -119,13 +119,13 @@ namespace CatalogosMovil.Helpers
                         else
                         {
                             base_url = $"https://store.example/comercio/acceso-producto/";
-                            var user = Uri.EscapeDataString(_sqliteServiceSettings.GetSettingText("User") ?? "");
-                            var password = Uri.EscapeDataString(_sqliteServiceSettings.GetSettingText("Password") ?? "");
+                            var user = _sqliteServiceSettings.GetSettingText("User") ?? "";
+                            var password = _sqliteServiceSettings.GetSettingText("Password") ?? "";
 
-                            var queryString = new Dictionary<string, string>();
+                            var queryString = new Dictionary<string, string> { { "user", user }, { "password", password } };
 
                             var formContent = new FormUrlEncodedContent(queryString);
-                            var webRequest = await webClient.PostAsync($"https://store.example/api2/Auth?user={user}&password={password}", formContent);
+                            var webRequest = await webClient.PostAsync("https://store.example/api2/Auth", formContent);
                             var json = await webRequest.Content.ReadAsStringAsync();
                             var jarray = JArray.Parse($"[{json}]");
                             token = Convert.ToString(jarray[0]["access_token"]);
@@ -251,12 +251,12 @@ namespace CatalogosMovil.Helpers
                         else
                         {
                             base_url = $"https://store.example/comercio/acceso-producto/";
-                            var user = Uri.EscapeDataString(_sqliteServiceSettings.GetSettingText("User") ?? "");
-                            var password = Uri.EscapeDataString(_sqliteServiceSettings.GetSettingText("Password") ?? "");
+                            var user = _sqliteServiceSettings.GetSettingText("User") ?? "";
+                            var password = _sqliteServiceSettings.GetSettingText("Password") ?? "";
 
-                            var webData = new NameValueCollection();
+                            var webData = new NameValueCollection { { "user", user }, { "password", password } };
 
-                            var response = webClient.UploadValues($"https://store.example/api2/Auth?user={user}&password={password}", "POST", webData);
+                            var response = webClient.UploadValues("https://store.example/api2/Auth", "POST", webData);
                             string responseInString = Encoding.UTF8.GetString(response);
 
                             JArray jArray = JArray.Parse($"[{responseInString}]");
@@ -381,12 +381,12 @@ namespace CatalogosMovil.Helpers
                         else
                         {
                             base_url = $"https://store.example/comercio/acceso-producto/";
-                            var user = Uri.EscapeDataString(_sqliteServiceSettings.GetSettingText("User") ?? "");
-                            var password = Uri.EscapeDataString(_sqliteServiceSettings.GetSettingText("Password") ?? "");
+                            var user = _sqliteServiceSettings.GetSettingText("User") ?? "";
+                            var password = _sqliteServiceSettings.GetSettingText("Password") ?? "";
 
-                            var webData = new NameValueCollection();
+                            var webData = new NameValueCollection { { "user", user }, { "password", password } };
 
-                            var response2 = webClient.UploadValues($"https://store.example/api2/Auth?user={user}&password={password}", "POST", webData);
+                            var response2 = webClient.UploadValues("https://store.example/api2/Auth", "POST", webData);
                             string responseInString = Encoding.UTF8.GetString(response2);
 
                             JArray jArray = JArray.Parse($"[{responseInString}]");

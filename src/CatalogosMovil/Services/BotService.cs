@@ -30,7 +30,7 @@ namespace CatalogosMovil.Services
                     // added again; without that, each call would append another value.
                     client.DefaultRequestHeaders.Remove("X-App-API-Key");
                     client.DefaultRequestHeaders.Add("X-App-API-Key", APP_KEY);
-                    var response = await client.PostAsync("https://catalogs-api.example/api2/Bot?msg=" + messsage, content);
+                    var response = await client.PostAsync("https://catalogs-api.example/api2/Bot?msg=" + Uri.EscapeDataString(messsage ?? ""), content);
                     var responseString = await response.Content.ReadAsStringAsync();
                     // The result of Replace is discarded, so the response string is parsed as it
                     // arrived.

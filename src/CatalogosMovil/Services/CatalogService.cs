@@ -249,7 +249,7 @@ namespace CatalogosMovil.Services
                                     {
                                         if (catalog.Descargado)
                                         {
-                                            catalog.PagesLayouts = "";
+                                            catalog.PagesLayouts = helpers.GeneratePageActu(catalog.Id);
                                         }
                                         else
                                         {

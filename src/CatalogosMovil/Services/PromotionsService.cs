@@ -33,135 +33,139 @@ namespace CatalogosMovil.Services
                     Controls.UserDialogs.Maui.UserDialogs.Instance.ShowLoading("Cargando");
                 });
 
-                using (var webClient = new System.Net.WebClient())
+                try
                 {
-                    webClient.Encoding = Encoding.UTF8;
-                    webClient.Headers.Add("X-App-API-Key", APP_KEY);
-                    var result = webClient.DownloadString(new Uri("https://catalogs-api.example/api2/PromotionApp"));
-                    MainThread.BeginInvokeOnMainThread(() =>
+                    using (var webClient = new System.Net.WebClient())
                     {
-                        Controls.UserDialogs.Maui.UserDialogs.Instance.Loading("Descargando promociones...");
-                    });
-
-                    if (!result.Contains("Object not found"))
-                    {
-                        var jsonArray = JArray.Parse(result);
-
-                        var categoriesDeleteds = "";
-                        var PromotionsDeleteds = "";
-                        var DetailsDeleteds = "";
-                        var categories_deleteds = new List<int>();
-                        var promotions_deleteds = new List<int>();
-                        var details_deleteds = new List<int>();
-
-                        // Collects the Ids at all three levels. Each Id is followed by a comma,
-                        // and the trailing commas are trimmed further down.
-                        foreach (var obj in jsonArray)
+                        webClient.Encoding = Encoding.UTF8;
+                        webClient.Headers.Add("X-App-API-Key", APP_KEY);
+                        var result = webClient.DownloadString(new Uri("https://catalogs-api.example/api2/PromotionApp"));
+                        MainThread.BeginInvokeOnMainThread(() =>
                         {
-                            categoriesDeleteds = categoriesDeleteds + obj["Id"]?.ToString() + ",";
-                            categories_deleteds.Add(System.Convert.ToInt32(obj["Id"].ToString()));
+                            Controls.UserDialogs.Maui.UserDialogs.Instance.Loading("Descargando promociones...");
+                        });
 
-                            foreach (var item in obj["PromotionsApp"])
+                        if (!result.Contains("Object not found"))
+                        {
+                            var jsonArray = JArray.Parse(result);
+
+                            var categoriesDeleteds = "";
+                            var PromotionsDeleteds = "";
+                            var DetailsDeleteds = "";
+                            var categories_deleteds = new List<int>();
+                            var promotions_deleteds = new List<int>();
+                            var details_deleteds = new List<int>();
+
+                            // Collects the Ids at all three levels. Each Id is followed by a comma,
+                            // and the trailing commas are trimmed further down.
+                            foreach (var obj in jsonArray)
                             {
-                                PromotionsDeleteds = PromotionsDeleteds + item["Id"]?.ToString() + ",";
-                                promotions_deleteds.Add(System.Convert.ToInt32(item["Id"].ToString()));
-                                foreach (var detail in item["PromotionsDetails"])
+                                categoriesDeleteds = categoriesDeleteds + obj["Id"]?.ToString() + ",";
+                                categories_deleteds.Add(System.Convert.ToInt32(obj["Id"].ToString()));
+
+                                foreach (var item in obj["PromotionsApp"])
                                 {
-                                    DetailsDeleteds = DetailsDeleteds + detail["Id"]?.ToString() + ",";
-                                    details_deleteds.Add(System.Convert.ToInt32(detail["Id"].ToString()));
+                                    PromotionsDeleteds = PromotionsDeleteds + item["Id"]?.ToString() + ",";
+                                    promotions_deleteds.Add(System.Convert.ToInt32(item["Id"].ToString()));
+                                    foreach (var detail in item["PromotionsDetails"])
+                                    {
+                                        DetailsDeleteds = DetailsDeleteds + detail["Id"]?.ToString() + ",";
+                                        details_deleteds.Add(System.Convert.ToInt32(detail["Id"].ToString()));
+                                    }
                                 }
                             }
-                        }
 
-                        categoriesDeleteds = categoriesDeleteds.Trim(',');
-                        PromotionsDeleteds = PromotionsDeleteds.Trim(',');
-                        DetailsDeleteds = DetailsDeleteds.Trim(',');
+                            categoriesDeleteds = categoriesDeleteds.Trim(',');
+                            PromotionsDeleteds = PromotionsDeleteds.Trim(',');
+                            DetailsDeleteds = DetailsDeleteds.Trim(',');
 
-                        // Details, promotions and categories are passed to DeleteCat in that
-                        // order, child level first.
-                        _sqliteServicePromotions.DeleteCat(DetailsDeleteds, PromotionsDeleteds, categoriesDeleteds);
+                            // Details, promotions and categories are passed to DeleteCat in that
+                            // order, child level first.
+                            _sqliteServicePromotions.DeleteCat(DetailsDeleteds, PromotionsDeleteds, categoriesDeleteds);
 
-                        for (int i = 0; i <= jsonArray.Count - 1; i++)
-                        {
-                            var promoCategory = new PromotionCategory();
-                            var promotions = new List<Promotion>();
-
-                            promoCategory.Id = System.Convert.ToInt32(jsonArray[i]["Id"].ToString());
-                            promoCategory.Name = jsonArray[i]["Name"].ToString();
-                            promoCategory.Order = System.Convert.ToInt32(jsonArray[i]["Order"].ToString());
-                            promoCategory.UrlBanner = jsonArray[i]["BannerUrl"].ToString();
-                            promoCategory.UrlBannerMobile = jsonArray[i]["BannerUrlMobile"].ToString();
-                            // This lambda captures promoCategory; a new one is created on each
-                            // iteration, so the name shown is the current one.
-                            MainThread.BeginInvokeOnMainThread(() =>
+                            for (int i = 0; i <= jsonArray.Count - 1; i++)
                             {
-                                Controls.UserDialogs.Maui.UserDialogs.Instance.Loading("Descargando " + promoCategory.Name);
-                            });
+                                var promoCategory = new PromotionCategory();
+                                var promotions = new List<Promotion>();
 
-                            int j = 0;
-                            foreach (var itemPromo in jsonArray[i]["PromotionsApp"])
-                            {
-                                // The counter is copied before queuing, since j and i change
-                                // before the queued callback runs.
-                                var progress = "(" + j + "/" + jsonArray[i]["PromotionsApp"].Count() + ")";
+                                promoCategory.Id = System.Convert.ToInt32(jsonArray[i]["Id"].ToString());
+                                promoCategory.Name = jsonArray[i]["Name"].ToString();
+                                promoCategory.Order = System.Convert.ToInt32(jsonArray[i]["Order"].ToString());
+                                promoCategory.UrlBanner = jsonArray[i]["BannerUrl"].ToString();
+                                promoCategory.UrlBannerMobile = jsonArray[i]["BannerUrlMobile"].ToString();
+                                // This lambda captures promoCategory; a new one is created on each
+                                // iteration, so the name shown is the current one.
                                 MainThread.BeginInvokeOnMainThread(() =>
                                 {
-                                    Controls.UserDialogs.Maui.UserDialogs.Instance.Loading("Descargando " + promoCategory.Name + progress);
+                                    Controls.UserDialogs.Maui.UserDialogs.Instance.Loading("Descargando " + promoCategory.Name);
                                 });
 
-                                List<PromotionDetail> details = new List<PromotionDetail>();
-                                foreach (var detail in itemPromo["PromotionsDetails"])
+                                int j = 0;
+                                foreach (var itemPromo in jsonArray[i]["PromotionsApp"])
                                 {
-                                    details.Add(new PromotionDetail()
+                                    // The counter is copied before queuing, since j and i change
+                                    // before the queued callback runs.
+                                    var progress = "(" + j + "/" + jsonArray[i]["PromotionsApp"].Count() + ")";
+                                    MainThread.BeginInvokeOnMainThread(() =>
                                     {
-                                        Id = System.Convert.ToInt32(detail["Id"].ToString()),
-                                        Description = detail["Description"].ToString(),
-                                        Order = System.Convert.ToInt32(detail["Order"].ToString()),
-                                        PromotionId = System.Convert.ToInt32(detail["PromotionId"].ToString())
+                                        Controls.UserDialogs.Maui.UserDialogs.Instance.Loading("Descargando " + promoCategory.Name + progress);
                                     });
+
+                                    List<PromotionDetail> details = new List<PromotionDetail>();
+                                    foreach (var detail in itemPromo["PromotionsDetails"])
+                                    {
+                                        details.Add(new PromotionDetail()
+                                        {
+                                            Id = System.Convert.ToInt32(detail["Id"].ToString()),
+                                            Description = detail["Description"].ToString(),
+                                            Order = System.Convert.ToInt32(detail["Order"].ToString()),
+                                            PromotionId = System.Convert.ToInt32(detail["PromotionId"].ToString())
+                                        });
+                                    }
+
+                                    var folderName = itemPromo["Name"].ToString().Replace(" ", "");
+                                    // Every promotion image goes into the single "Promos" folder. Two
+                                    // promotions whose names are equal once spaces are removed share a
+                                    // path, and one overwrites the other.
+                                    var localPathPromo = helpers.GetLocalPath(folderName + "-promo", "Promos");
+
+                                    promotions.Add(new Promotion()
+                                    {
+                                        Id = System.Convert.ToInt32(itemPromo["Id"].ToString()),
+                                        Name = itemPromo["Name"].ToString(),
+                                        ImageUrl = itemPromo["ImageUrl"].ToString(),
+                                        Order = System.Convert.ToInt32(itemPromo["Order"].ToString()),
+                                        PromotionDetails = details,
+                                        Public = System.Convert.ToBoolean(itemPromo["Publica"].ToString()),
+                                        LocalUrl = localPathPromo,
+                                        PromotioncategoryId = promoCategory.Id
+                                    });
+
+                                    helpers.DownloadImages(itemPromo["ImageUrl"].ToString(), localPathPromo);
+                                    j++;
                                 }
 
-                                var folderName = itemPromo["Name"].ToString().Replace(" ", "");
-                                // Every promotion image goes into the single "Promos" folder. Two
-                                // promotions whose names are equal once spaces are removed share a
-                                // path, and one overwrites the other.
-                                var localPathPromo = helpers.GetLocalPath(folderName + "-promo", "Promos");
-
-                                promotions.Add(new Promotion()
+                                promoCategory.Promotions = promotions;
+                                try
                                 {
-                                    Id = System.Convert.ToInt32(itemPromo["Id"].ToString()),
-                                    Name = itemPromo["Name"].ToString(),
-                                    ImageUrl = itemPromo["ImageUrl"].ToString(),
-                                    Order = System.Convert.ToInt32(itemPromo["Order"].ToString()),
-                                    PromotionDetails = details,
-                                    Public = System.Convert.ToBoolean(itemPromo["Publica"].ToString()),
-                                    LocalUrl = localPathPromo,
-                                    PromotioncategoryId = promoCategory.Id
-                                });
-
-                                helpers.DownloadImages(itemPromo["ImageUrl"].ToString(), localPathPromo);
-                                j++;
-                            }
-
-                            promoCategory.Promotions = promotions;
-                            try
-                            {
-                                _sqliteServicePromotions.Insert(promoCategory);
-                            }
-                            catch (Exception e)
-                            {
-                                throw e;
+                                    _sqliteServicePromotions.Insert(promoCategory);
+                                }
+                                catch (Exception e)
+                                {
+                                    throw e;
+                                }
                             }
                         }
                     }
                 }
-
-                // HideHud runs only on the path where no exception was thrown. If an exception
-                // escapes earlier, the loading dialog stays on screen.
-                MainThread.BeginInvokeOnMainThread(() =>
+                finally
                 {
-                    Controls.UserDialogs.Maui.UserDialogs.Instance.HideHud();
-                });
+                    // The loading dialog is hidden whether or not the download or parsing threw.
+                    MainThread.BeginInvokeOnMainThread(() =>
+                    {
+                        Controls.UserDialogs.Maui.UserDialogs.Instance.HideHud();
+                    });
+                }
             }
         }
 

@@ -62,10 +62,10 @@ namespace CatalogosMovil.Services
                                 }
                                 foreach (var topic in result)
                                 {
-                                    DependencyService.Get<IFirebaseTopic>().SubscribeToTopic(topic);
-                                    // Topics are stored trimmed but subscribed untrimmed. Stored
-                                    // rows are never cleared here, so duplicates can build up over
-                                    // repeated logins.
+                                    DependencyService.Get<IFirebaseTopic>().SubscribeToTopic(topic.Trim());
+                                    // Topics are subscribed and stored trimmed, so logout unsubscribes
+                                    // the same names. Stored rows are never cleared here, so duplicates
+                                    // can build up over repeated logins.
                                     sqliteTopics.Insert(new TopicsSubscribes() { Topic = topic.Trim() });
                                 }
                             }

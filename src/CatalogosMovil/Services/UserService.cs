@@ -34,9 +34,9 @@ namespace CatalogosMovil.Services
                     var user = sqliteSettings.GetSettingText("User");
                     var password = sqliteSettings.GetSettingText("Password");
 
-                    var values = new System.Collections.Specialized.NameValueCollection();
+                    var values = new System.Collections.Specialized.NameValueCollection { { "user", user ?? "" }, { "password", password ?? "" } };
 
-                    var respBytes = webClient.UploadValues($"https://catalog-api.example/api2/Auth?user={Uri.EscapeDataString(user ?? "")}&password={Uri.EscapeDataString(password ?? "")}", "POST", values);
+                    var respBytes = webClient.UploadValues("https://catalog-api.example/api2/Auth", "POST", values);
 
                     var response = System.Text.Encoding.UTF8.GetString(respBytes);
 
@@ -70,7 +70,7 @@ namespace CatalogosMovil.Services
                 var user = sqliteSettings.GetSettingText("User");
                 var password = sqliteSettings.GetSettingText("Password");
 
-                string json = webClient.DownloadString(new Uri($"https://catalog-api.example/api2/Auth?user={Uri.EscapeDataString(user ?? "")}&password={Uri.EscapeDataString(password ?? "")}"));
+                string json = System.Text.Encoding.UTF8.GetString(webClient.UploadValues("https://catalog-api.example/api2/Auth", "POST", new System.Collections.Specialized.NameValueCollection { { "user", user ?? "" }, { "password", password ?? "" } }));
 
                 return JArray.Parse("[" + json + "]")[0];
             }
@@ -94,7 +94,7 @@ namespace CatalogosMovil.Services
             }
         }
 
-        public async void UpdatePhotoProfileAsync(string urlImage)
+        public async Task UpdatePhotoProfileAsync(string urlImage)
         {
             var USER_KEY = GetUsetToken();
 
@@ -107,7 +107,8 @@ namespace CatalogosMovil.Services
                 webClient.DefaultRequestHeaders.Add("X-App-API-Key", APP_KEY);
                 webClient.DefaultRequestHeaders.Add("X-User-Access-Token", USER_KEY);
 
-                var resp = await webClient.PostAsync("https://catalog-api.example/api2/Profile/SetUrlAvatar?url_avatar=" + urlImage, new FormUrlEncodedContent(new Dictionary<string, string>()));
+                var resp = await webClient.PostAsync("https://catalog-api.example/api2/Profile/SetUrlAvatar?url_avatar=" + Uri.EscapeDataString(urlImage), new FormUrlEncodedContent(new Dictionary<string, string>()));
+                resp.EnsureSuccessStatusCode();
 
             }
         }
