@@ -98,8 +98,8 @@ public class ERaltezoWebViewPage : ContentPage
 		}
 
 		base.OnBackButtonPressed(); // Si no hay historial en el WebView, realiza el comportamiento predeterminado de retroceso
-        // Returning true in both branches reports the press as handled either way.
-        return true;
+        // Without web history the press is left to the system, which closes the page.
+        return false;
     }
 
     private void WebView_SizeChanged(object sender, EventArgs e)
@@ -131,9 +131,9 @@ public class ERaltezoWebViewPage : ContentPage
 
 		//evita que se abran otras paginas, dado que no queremos que las redireccione a otro navegador, queremos que se queden en la pagina actual
 		string navigatorAboutBlank = "about:blank"; 
-		// Fragment links and about:blank loads are let through untouched and never show the
-		// loading indicator.
-		if (e.Url.Contains("#") || e.Url.StartsWith(navigatorAboutBlank, StringComparison.OrdinalIgnoreCase))
+		// Fragment links on the store and about:blank loads are let through untouched and never show
+		// the loading indicator.
+		if ((e.Url.Contains("#") && e.Url.StartsWith("https://raltezo.example/", StringComparison.OrdinalIgnoreCase)) || e.Url.StartsWith(navigatorAboutBlank, StringComparison.OrdinalIgnoreCase))
 		{
 			return;
 		}
@@ -278,7 +278,7 @@ public class ERaltezoWebViewPage : ContentPage
         }
         else
         {
-            double tamOriginalXs = 5400;
+            double tamOriginalXs = 54;
             // Reduces to 54 / width, so at a width of 400 the button sits at proportional X 0.135;
             // the ratio shrinks as the view widens.
             double relXs = tamOriginalXs * 100 / anchoWeb / 100;

@@ -172,10 +172,10 @@ public class Login : ContentPage
 				{
 					if (pass != null && pass != "")
 					{
-						FormUrlEncodedContent formContent = new FormUrlEncodedContent(new Dictionary<string, string>());
+						FormUrlEncodedContent formContent = new FormUrlEncodedContent(new Dictionary<string, string> { { "user", userEntry.Text }, { "password", passEntry.Text } });
 						client.DefaultRequestHeaders.Remove("X-App-API-Key");
 						client.DefaultRequestHeaders.Add("X-App-API-Key", APP_KEY);
-						string RequestUri = "https://shop.example/api2/Auth?user=" + user + "&password=" + pass;
+						string RequestUri = "https://shop.example/api2/Auth";
 						var data = await client.PostAsync(RequestUri, formContent);
 						var result = await data.Content.ReadAsStringAsync();
 
@@ -330,7 +330,7 @@ public class Login : ContentPage
 			}
 			catch (Exception)
 			{
-				Application.Current.MainPage = new AppShell(false, false);
+				DependencyService.Get<IMessages>().ShortAlert("No hay conexión.");
 			}
 		}
 		else

@@ -637,9 +637,9 @@ public partial class MainGrid : ContentPage
                         var account = _sqliteSettings.GetSettingText("User");
                         var password = _sqliteSettings.GetSettingText("Password");
 
-                        System.Collections.Specialized.NameValueCollection parameters = new System.Collections.Specialized.NameValueCollection();
+                        System.Collections.Specialized.NameValueCollection parameters = new System.Collections.Specialized.NameValueCollection { { "user", account ?? "" }, { "password", password ?? "" } };
 
-                        byte[] responseToken = webClient.UploadValues("https://catalogs.example/api2/Auth?user=" + Uri.EscapeDataString(account ?? "") + "&password=" + Uri.EscapeDataString(password ?? ""), "POST", parameters);
+                        byte[] responseToken = webClient.UploadValues("https://catalogs.example/api2/Auth", "POST", parameters);
                         var responseString = Encoding.UTF8.GetString(responseToken);
                         JArray jsonToken = JArray.Parse("[" + responseString + "]");
                         token = Convert.ToString(jsonToken[0]["access_token"]);

@@ -35,8 +35,20 @@ public class MiNegocio : ContentPage
                         client.Headers.Add("X-App-API-Key", APP_KEY);
                         string email = UserSettings.GetSettingText("User");
                         string password = UserSettings.GetSettingText("Password");
-                        NameValueCollection valuePairs = new NameValueCollection();
-                        byte[] HTMLPage = client.UploadValues("https://tienda.example/api2/Auth?user=" + WebUtility.UrlEncode(email) + "&password=" + WebUtility.UrlEncode(password), "POST", valuePairs);
+                        NameValueCollection valuePairs = new NameValueCollection { { "user", email }, { "password", password } };
+                        byte[] HTMLPage;
+                        try
+                        {
+                            HTMLPage = client.UploadValues("https://tienda.example/api2/Auth", "POST", valuePairs);
+                        }
+                        catch (WebException)
+                        {
+                            Task.Run(async () =>
+                            {
+                                await UserDialogs.Instance.AlertAsync("Conectese a internet y vuelva a intentarlo", "Sin conexión", "Ok");
+                            });
+                            return;
+                        }
                         string webSitecontent = Encoding.UTF8.GetString(HTMLPage);
                         string token = Convert.ToString(JArray.Parse("[" + webSitecontent + "]")[0]["access_token"]);
 

@@ -34,9 +34,21 @@ public class PedidoRapido : ContentPage
                         string User = UserSettings.GetSettingText("User");
                         string Password = UserSettings.GetSettingText("Password");
 
-                        NameValueCollection nvc = new NameValueCollection();
-                        string URL_FINAL = $"https://tienda.example/api2/Auth?user={Uri.EscapeDataString(User ?? string.Empty)}&password={Uri.EscapeDataString(Password ?? string.Empty)}";
-                        byte[] result = client.UploadValues(URL_FINAL, "POST", nvc);
+                        NameValueCollection nvc = new NameValueCollection { { "user", User ?? string.Empty }, { "password", Password ?? string.Empty } };
+                        string URL_FINAL = "https://tienda.example/api2/Auth";
+                        byte[] result;
+                        try
+                        {
+                            result = client.UploadValues(URL_FINAL, "POST", nvc);
+                        }
+                        catch (WebException)
+                        {
+                            Task.Run(async () =>
+                            {
+                                await UserDialogs.Instance.AlertAsync("Conectese a internet y vuelva a intentarlo", "Sin conexión", "Ok");
+                            });
+                            return;
+                        }
 
                         string response = Encoding.UTF8.GetString(result);
                         JArray json = JArray.Parse("[" + response + "]");
@@ -44,7 +56,7 @@ public class PedidoRapido : ContentPage
 
                         if (DeviceInfo.Platform == DevicePlatform.Android)
                         {
-                            if (Convert.ToDecimal(DeviceInfo.VersionString) >= 13)
+                            if (DeviceInfo.Version.Major >= 13)
                             {
                                 _ = Browser.OpenAsync(URL_BASE + token, BrowserLaunchMode.SystemPreferred);
                             }

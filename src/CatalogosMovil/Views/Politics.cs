@@ -12,7 +12,7 @@ public class Politics : ContentPage
     {
         if (DeviceInfo.Platform == DevicePlatform.Android)
         {
-            if (Convert.ToDecimal(DeviceInfo.VersionString) >= 13)
+            if (DeviceInfo.Version.Major >= 13)
                 _ = Browser.OpenAsync(new Uri("https://tienda.example/politicas-del-sitio/"), BrowserLaunchMode.SystemPreferred);
             else
                 _ = Launcher.OpenAsync(new Uri("https://tienda.example/politicas-del-sitio/"));

@@ -149,9 +149,9 @@ namespace CatalogosMovil.Views
 
             }
             string blank = "about:blank";
-            // Fragment-only changes and about:blank are let through before any rule below is
+            // Fragment changes on the site and about:blank are let through before any rule below is
             // checked.
-            if (e.Url.Contains("#") || e.Url.StartsWith(blank, StringComparison.OrdinalIgnoreCase))
+            if ((e.Url.Contains("#") && IsSiteUrl(e.Url)) || e.Url.StartsWith(blank, StringComparison.OrdinalIgnoreCase))
             {
 
 
@@ -192,10 +192,10 @@ namespace CatalogosMovil.Views
             {
                 goToApp = true;
                 countLogin = 0;
-                await Shell.Current.GoToAsync($"//tabbar/AfiliateWebViewPage");
                 // Cancelling keeps the sign-up page out of this web view; it is opened in its own
-                // tab instead.
+                // tab instead. It is set before the await, while the platform still reads it.
                 e.Cancel = true;
+                await Shell.Current.GoToAsync($"//tabbar/AfiliateWebViewPage");
 
 
             }
@@ -204,9 +204,9 @@ namespace CatalogosMovil.Views
             if (e.Url == baseUrlApp)
             {
 
-                await Shell.Current.GoToAsync($"//tabbar/MainGrid");
-
                 e.Cancel = true;
+
+                await Shell.Current.GoToAsync($"//tabbar/MainGrid");
 
             }
             // Whitelist: the site itself and the video and document hosts the catalog embeds;
