@@ -204,12 +204,13 @@ public partial class Bot : ContentPage
                         foreach (var item in intenr["FulfillmentMessages"])
                         {
                             var card = item["Card"];
+                            var typing = new FFImageLoading.Maui.CachedImage()
+                            {
+                                Source = "https://snoopgame.com/wp-content/uploads/2019/08/dots.gif"
+                            };
                             MainThread.BeginInvokeOnMainThread(async () =>
                             {
-                                chat.Children.Add(new FFImageLoading.Maui.CachedImage()
-                                {
-                                    Source = "https://snoopgame.com/wp-content/uploads/2019/08/dots.gif"
-                                });
+                                chat.Children.Add(typing);
 
                                 await scrollView.ScrollToAsync(chat, ScrollToPosition.End, false);
                             });
@@ -271,11 +272,9 @@ public partial class Bot : ContentPage
                             MainThread.BeginInvokeOnMainThread(async () =>
                             {
                                 chat.Children.Add(frame);
-                                // Removes the typing animation added for this reply, which is then
-                                // second to last. This holds only because the bot replies
-                                // sequentially and nothing else is appended to the chat between
-                                // adding the animation and adding the bubble.
-                                chat.Children.RemoveAt(chat.Children.Count - 2);
+                                // Removes the typing animation added for this reply, wherever other
+                                // replies have put it in the chat.
+                                chat.Children.Remove(typing);
                                 await scrollView.ScrollToAsync(chat, ScrollToPosition.End, false);
                             });
                         }
@@ -287,12 +286,13 @@ public partial class Bot : ContentPage
                             foreach (var message in item["Text"]["Text_"])
                             {
 
+                                var typing = new FFImageLoading.Maui.CachedImage()
+                                {
+                                    Source = "https://snoopgame.com/wp-content/uploads/2019/08/dots.gif"
+                                };
                                 MainThread.BeginInvokeOnMainThread(async () =>
                                 {
-                                    chat.Children.Add(new FFImageLoading.Maui.CachedImage()
-                                    {
-                                        Source = "https://snoopgame.com/wp-content/uploads/2019/08/dots.gif"
-                                    });
+                                    chat.Children.Add(typing);
 
                                     await scrollView.ScrollToAsync(chat, ScrollToPosition.End, false);
                                 });
@@ -361,10 +361,8 @@ public partial class Bot : ContentPage
                                 MainThread.BeginInvokeOnMainThread(async () =>
                                 {
                                     chat.Children.Add(frame);
-                                    // Same removal as for cards: the element before the newly
-                                    // added bubble is expected to be this message's typing
-                                    // animation.
-                                    chat.Children.RemoveAt(chat.Children.Count - 2);
+                                    // Same removal as for cards: this message's own typing animation.
+                                    chat.Children.Remove(typing);
                                     await scrollView.ScrollToAsync(chat, ScrollToPosition.End, false);
                                 });
 
@@ -379,12 +377,13 @@ public partial class Bot : ContentPage
             {
                 // Offline path: the same animation-then-bubble sequence, with a fixed apology
                 // instead of a reply.
+                var typing = new FFImageLoading.Maui.CachedImage()
+                {
+                    Source = "https://snoopgame.com/wp-content/uploads/2019/08/dots.gif"
+                };
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
-                    chat.Children.Add(new FFImageLoading.Maui.CachedImage()
-                    {
-                        Source = "https://snoopgame.com/wp-content/uploads/2019/08/dots.gif"
-                    });
+                    chat.Children.Add(typing);
 
                     await scrollView.ScrollToAsync(chat, ScrollToPosition.End, false);
                 });
@@ -404,9 +403,8 @@ public partial class Bot : ContentPage
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
                     chat.Children.Add(frame);
-                    // Same removal as for cards: the element before the newly added bubble is
-                    // expected to be this message's typing animation.
-                    chat.Children.RemoveAt(chat.Children.Count - 2);
+                    // Same removal as for cards: this message's own typing animation.
+                    chat.Children.Remove(typing);
                     await scrollView.ScrollToAsync(chat, ScrollToPosition.End, false);
                 });
             }

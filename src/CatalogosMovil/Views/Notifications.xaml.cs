@@ -156,11 +156,20 @@ public partial class Notifications : ContentPage
 
             client.Encoding = System.Text.Encoding.UTF8;
             client.Headers.Add("X-App-API-Key", APP_KEY);
-            string result = client.DownloadString($"https://api.catalog-service.example/api2/Notifications/getNotifications?afiliado={myAffiliate}");
+            string result;
+            try
+            {
+                result = client.DownloadString($"https://api.catalog-service.example/api2/Notifications/getNotifications?afiliado={myAffiliate}");
+            }
+            catch (WebException)
+            {
+                // A request that fails gets the no-connection alert and an empty list.
+                UserDialogs.Instance.Alert("Conectate a internet y vuelve a intentarlo.", "Sin conexión", "Ok");
+                return notification;
+            }
 
-            // Any response containing "Object not found" or "null" anywhere, even inside a
-            // message, yields an empty list.
-            if (!result.Contains("Object not found") && !result.Contains("null"))
+            // A response of "Object not found", or a bare null, yields an empty list.
+            if (!result.Contains("Object not found") && result.Trim() != "null")
             {
                 JArray jsonObject = JArray.Parse(result);
                 foreach (var json in jsonObject)

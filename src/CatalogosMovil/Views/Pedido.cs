@@ -310,11 +310,9 @@ public class Pedido : ContentPage
             StackLayout layoutTransferCuenta = new StackLayout();
             StackLayout layoutTransferNombre = new StackLayout();
             StackLayout layoutTransferCuentaReferencia = new StackLayout();
-            // These two lines set values on the bank layouts again, and the transfer layouts are
-            // not changed by them. The second line repeats the same padding. The first line
-            // changes the bank account column's left margin from 7 to 5.
-            layoutCuentaBanamex.Margin = new Thickness(5, 0, 0, 0);
-            layoutBanamex.Padding = new Thickness(5, 5, 5, 5);
+            // The transfer section's first column and its padding, as the bank section sets its own.
+            layoutTransferNombre.Margin = new Thickness(5, 0, 0, 0);
+            layoutTransfer.Padding = new Thickness(5, 5, 5, 5);
 
             layoutTransfer.Children.Add(new Label { Text = "TRANSFERENCIA", TextColor = Colors.Black, FontSize = 24 });
             layoutTransfer.Children.Add(new Image { Source = "pay_banamex.jpg", WidthRequest = 100, HeightRequest = 50, HorizontalOptions = LayoutOptions.StartAndExpand });

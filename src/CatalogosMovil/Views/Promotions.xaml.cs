@@ -272,6 +272,7 @@ namespace CatalogosMovil.Views
         /// </summary>
         public async void paintOnline()
         {
+            listView = new ListView();
             var _promotionsService = new PromotionsService();
             JToken promotions = _promotionsService.getPromos();
             var user = _settings.GetSetting("Login");

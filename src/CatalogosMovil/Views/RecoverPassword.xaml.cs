@@ -184,8 +184,18 @@ public class RecoverPassword : ContentPage
                 // All three fields go in the query string and the form body is empty. A null field
                 // is sent as an empty value, and escaping keeps characters such as '@' or '+' from
                 // breaking the URL.
-                var response = await client.PostAsync(
+                HttpResponseMessage response;
+                try
+                {
+                    response = await client.PostAsync(
                             $"https://catalogos.example/api2/Auth/RequestChangePasswordEmail?email={Uri.EscapeDataString(mail.Text ?? "")}&afiliado={Uri.EscapeDataString(afiliada.Text ?? "")}&celular={Uri.EscapeDataString(celular.Text ?? "")}", content);
+                }
+                catch (Exception)
+                {
+                    // A request that fails or times out gets the same alert as no connection.
+                    await UserDialogs.Instance.AlertAsync("No hay conexión", "Aviso", "Ok");
+                    return;
+                }
 
                 // The response body is read but not used. Only the status code decides which
                 // message is shown.

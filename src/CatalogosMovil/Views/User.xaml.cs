@@ -46,32 +46,32 @@ public partial class User : ContentPage
             Services.UserService userService = new Services.UserService();
             using (var client = new HttpClient())
             {
-                var formData = new MultipartFormDataContent();
+                using var formData = new MultipartFormDataContent();
                 formData.Headers.ContentType.MediaType = "multipart/form-data";
                 // The quotes are part of the form-data name and filename as sent. The FileStream
-                // opened here is not disposed in this method and stays open for as long as the
-                // stream object lives.
+                // opened here is closed when formData is disposed.
                 formData.Add(new StreamContent(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read)), "\"file\"", "\"" + path + "\"");
                 client.DefaultRequestHeaders.Add("X-App-API-Key", APP_KEY);
 
 
 
                 // The idClient comes from the stored UserId setting, which Logout clears, so an
-                // upload after logout sends an empty id. Blocking on .Result here waits for the
-                // POST while this method otherwise awaits.
-                var response = client.PostAsync("https://catalog-store.example/api2/Profile/SetAvatar?idClient=" + settings.GetSettingText("UserId"), formData).Result;
+                // upload after logout sends an empty id.
+                var response = await client.PostAsync("https://catalog-store.example/api2/Profile/SetAvatar?idClient=" + settings.GetSettingText("UserId"), formData);
+                response.EnsureSuccessStatusCode();
                 var responseString = await response.Content.ReadAsStringAsync();
                 // Quotes are stripped because the body arrives as a JSON string literal; the
                 // remaining text is what gets passed to UpdatePhotoProfileAsync.
                 responseString = responseString.Replace("\"", "");
 
                 //actualiza en el servidor
-                userService.UpdatePhotoProfileAsync(responseString);
+                await userService.UpdatePhotoProfileAsync(responseString);
             }
         }
         catch(Exception ex)
         {
-            throw ex;
+            _ = ex;
+            Controls.UserDialogs.Maui.UserDialogs.Instance.Alert("Ocurrio un error inesperado", "Error", "Ok");
         }
     }
 
@@ -106,7 +106,7 @@ public partial class User : ContentPage
                     // through WebClient and then uploaded from that same path.
                     MainThread.BeginInvokeOnMainThread(async () =>
                    {
-                       WebClient webClient = new WebClient();
+                       using WebClient webClient = new WebClient();
                        var byteArray = webClient.DownloadData(imageFile);
                        image.Source = ImageSource.FromStream(() => new MemoryStream(byteArray));
                        await SavePhoto_ClickedAsync(imageFile);
@@ -236,19 +236,26 @@ public partial class User : ContentPage
 
         imageError = new Image();
 
-        // An empty Avatar setting, or no internet access, falls back to the bundled
+        // An empty Avatar setting, no internet access or a failed download falls back to the bundled
         // profile_icon.png. The download here is synchronous and runs on the worker thread that
         // PaintAsync is on.
         if (settings.GetSettingText("Avatar") != "")
         {
-            WebClient webClient = new WebClient();
+            using WebClient webClient = new WebClient();
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
-                var byteArray = webClient.DownloadData(settings.GetSettingText("Avatar"));
-                // The bytes are captured once, and the factory hands out a fresh MemoryStream each
-                // time MAUI asks for the stream, so the source can be re-read without the first
-                // stream being exhausted.
-                image.Source = ImageSource.FromStream(() => new MemoryStream(byteArray));
+                try
+                {
+                    var byteArray = webClient.DownloadData(settings.GetSettingText("Avatar"));
+                    // The bytes are captured once, and the factory hands out a fresh MemoryStream each
+                    // time MAUI asks for the stream, so the source can be re-read without the first
+                    // stream being exhausted.
+                    image.Source = ImageSource.FromStream(() => new MemoryStream(byteArray));
+                }
+                catch (WebException)
+                {
+                    image.Source = "profile_icon.png";
+                }
             }
             else
             {
@@ -350,8 +357,7 @@ public partial class User : ContentPage
             string birthday = settings.GetSettingText("Fnacimiento");
             // Only the first 10 characters are parsed, as day/month/year split on '/'. For example
             // "05/03/1990 00:00:00" gives 5 March 1990 and is re-emitted as "05/03/1990". A
-            // shorter or differently ordered value throws, and the catch rethrows it out of
-            // PaintAsync.
+            // shorter or differently ordered value is shown as stored.
             if (birthday != "")
             { 
                 try
@@ -362,7 +368,7 @@ public partial class User : ContentPage
                 }
                 catch (Exception ex)
                 {
-                    throw ex;
+                    _ = ex;
                 }
             }
             else 
