@@ -42,15 +42,15 @@ static class Essentials
         m.Invoke(null, new[] { impl });
     }
 
-    /// <summary>An Android 14 phone, and the app on it.</summary>
+    /// <summary>An Android phone (14 unless a command says otherwise), and the app on it.</summary>
     internal sealed class Info : IDeviceInfo, IAppInfo
     {
         public AppTheme Theme = AppTheme.Light;
         public string Model => "Android phone";
         public string Manufacturer => "Generic";
         public string Name => "Phone";
-        public string VersionString => "14";
-        public Version Version => new(14, 0);
+        public string VersionString { get; set; } = "14";
+        public Version Version => Version.Parse(VersionString.Contains('.') ? VersionString : VersionString + ".0");
         public DevicePlatform Platform => DevicePlatform.Android;
         public DeviceIdiom Idiom => DeviceIdiom.Phone;
         public DeviceType DeviceType => DeviceType.Physical;

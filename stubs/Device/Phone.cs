@@ -48,6 +48,7 @@ public class Phone
   ok | cancel         answer the open dialog
   offline | online    switch the connection
   theme dark|light    switch the phone's theme
+  android version     the Android version the phone reports (14, or e.g. 8.1.0)
   notify              a push notification is tapped
   wait seconds        wait, then show the screen
   help | quit";
@@ -272,6 +273,10 @@ public class Phone
                 Note("connection: " + Connectivity.NetworkAccess);
                 break;
             case "theme": Theme(arg); break;
+            case "android":
+                Essentials.AppAndDevice.VersionString = arg;
+                Note("android: " + DeviceInfo.VersionString);
+                break;
             case "notify": Notify(); break;
             default: Note($"unknown command '{word}' (help lists them)"); break;
         }

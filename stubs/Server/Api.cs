@@ -22,6 +22,7 @@ public static class Api
     static readonly object Gate = new();
     static readonly List<string> UnknownQuestions = new();
     static readonly List<string> PasswordRequests = new();
+    static readonly List<string> AuthUrls = new();                      // the address of each sign-in, as a server's access log keeps it
     static readonly Dictionary<string, string> Avatars = new();          // afiliado -> avatar URL
     static readonly Dictionary<string, (byte[] Bytes, string Type)> Uploads = new(); // path -> image
 
@@ -30,6 +31,8 @@ public static class Api
         try
         {
             string p = (c.Request.Path.Value ?? "/").TrimEnd('/').ToLowerInvariant();
+            // A host (or host and path) the data lists under "down" drops the connection, as an unreachable service would.
+            if (Arr(Load(), "down").Any(h => (c.Request.Host.Host + c.Request.Path.Value).StartsWith(h!.ToString(), StringComparison.OrdinalIgnoreCase))) { c.Abort(); return; }
             if (p.EndsWith("/service.asmx")) { await Carriers.Estafeta(c, Load()); return; }
             if (p.EndsWith("/xmlshippingservlet")) { await Carriers.Dhl(c, Load()); return; }
             if (p == "/_standin/log") { await Json(c, Log()); return; }
@@ -165,6 +168,7 @@ public static class Api
     static async Task Auth(HttpContext c, JsonObject d)
     {
         var form = c.Request.HasFormContentType ? await c.Request.ReadFormAsync() : null;
+        lock (Gate) AuthUrls.Add($"{c.Request.Method} {c.Request.Host}{c.Request.Path}{c.Request.QueryString}");
         string user = c.Request.Query["user"].ToString(), pass = c.Request.Query["password"].ToString();
         if (user == "" && form != null) user = form["user"].ToString();
         if (pass == "" && form != null) pass = form["password"].ToString();
@@ -374,8 +378,7 @@ public static class Api
                 ["CreatedAt"] = $"{w.Day}/{w.Month}/{w.Year} {h}:{w:mm}:{w:ss} {(w.Hour < 12 ? "a. m." : "p. m.")}",
                 ["Publica"] = pub,
             };
-            // The app drops a whole answer that has "null" anywhere in it, so such a notice is left out.
-            if (!o.ToJsonString(Out).Contains("null")) list.Add(o);
+            list.Add(o);
         }
         return list;
     }
@@ -483,6 +486,7 @@ public static class Api
             {
                 ["unknownQuestions"] = new JsonArray(UnknownQuestions.Select(x => (JsonNode)x).ToArray()),
                 ["passwordRequests"] = new JsonArray(PasswordRequests.Select(x => (JsonNode)x).ToArray()),
+                ["authUrls"] = new JsonArray(AuthUrls.Select(x => (JsonNode)x).ToArray()),
                 ["avatars"] = new JsonObject(Avatars.Select(kv => KeyValuePair.Create(kv.Key, (JsonNode)kv.Value))),
                 ["uploads"] = new JsonArray(Uploads.Keys.Select(k => (JsonNode)("https://cdn.example" + k)).ToArray()),
             };

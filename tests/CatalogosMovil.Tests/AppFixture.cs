@@ -102,6 +102,7 @@ public abstract class AppTest
         File.WriteAllText(F.DataFile, d.ToJsonString());
         if (!P.Online) P.Run("online");
         if (P.App.RequestedTheme != AppTheme.Light) P.Run("theme light");
+        if (DeviceInfo.VersionString != "14") P.Run("android 14");
         ClearDb();
         foreach (var dir in Directory.GetDirectories(F.Home).Where(x => !Path.GetFileName(x).StartsWith('.'))) Directory.Delete(dir, true);
         Login.goToComercio = false;
@@ -162,6 +163,14 @@ public abstract class AppTest
     /// <summary>A GET through the services stand-in (its log, or a token the services issue).</summary>
     protected JsonNode Get(string url) => JsonNode.Parse(F.Http.GetStringAsync(url).Result);
 
-    protected string Token(string user = "maria", string pass = "Secreta123") =>
-        (string)Get($"https://shop.example/api2/Auth?user={user}&password={pass}")["access_token"];
+    protected string Token(string user = "maria", string pass = "Secreta123") => (string)JsonNode.Parse(F.Http.PostAsync("https://shop.example/api2/Auth",
+        new FormUrlEncodedContent(new Dictionary<string, string> { ["user"] = user, ["password"] = pass })).Result.Content.ReadAsStringAsync().Result)["access_token"];
+
+    /// <summary>The services saw sign-ins, and none with the password in its address.</summary>
+    protected void NoPasswordInUrls()
+    {
+        var urls = Get("https://catalogs-api.example/_standin/log")["authUrls"].AsArray().Select(u => (string)u).ToList();
+        Assert.NotEmpty(urls);
+        Assert.DoesNotContain(urls, u => u.Contains("password="));
+    }
 }

@@ -32,6 +32,25 @@ public class BotRules : AppTest
     }
 
     [Fact]
+    public void A_second_question_sent_during_a_reply_gets_both_replies_and_no_typing_left()
+    {
+        Fresh();
+        Run("menu Asistente");
+        MainThread.InvokeOnMainThreadAsync(() =>
+        {
+            var entry = P.CurrentPage.GetVisualTreeDescendants().OfType<Entry>().Single();
+            foreach (var question in new[] { "quiero afiliarme", "cual es el horario" })
+            {
+                entry.Text = question;
+                ((IEntryController)entry).SendCompleted();
+            }
+        }).Wait();
+        var items = Items(Run("wait 6"));
+        Assert.DoesNotContain(items, i => i.Contains("dots.gif"));
+        Assert.Equal(3, items.Count(i => i.StartsWith("label: Para afiliarte") || i.StartsWith("label: Atendemos") || i.StartsWith("label: También")));
+    }
+
+    [Fact]
     public void Empty_input_is_ignored_and_offline_gets_an_apology()
     {
         Fresh();

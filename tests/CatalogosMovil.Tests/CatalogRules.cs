@@ -65,11 +65,12 @@ public class CatalogRules : AppTest
     [Fact]
     public void A_sync_after_login_rewrites_every_catalog_and_keeps_the_downloads()
     {
-        Fresh();
-        MarkDownloaded(12);
+        Fresh(login: true);
+        var local = MarkDownloaded(12).Pages.Single(p => p.Id == 1202).LocalUrl;
         Sync("login");
         var c = Stored(12);
-        Assert.Equal((3, true, false, "", 4), (c.Version, c.Descargado, c.Actualizable, c.PagesLayouts, c.Pages.Count));
+        Assert.Equal((3, true, false, 4), (c.Version, c.Descargado, c.Actualizable, c.Pages.Count));
+        Assert.Contains($"<img src=\"{local}\" alt=\"Image\" class=\"ios media\" /><a href=\"https://store.example/comercio/acceso-producto/chamarra-acolchada-vino/4501/1/{Token()}\">", c.PagesLayouts);
     }
 
     [Fact]
@@ -94,5 +95,6 @@ public class CatalogRules : AppTest
             $"<a href=\"{link}bufanda-tejida-gris/4502/1/{token}\"><figcaption class=\"sec-h2-2\"></figcaption></a></div>", html);
         Assert.Contains($"<a href=\"{link}botin-piel-negro/4610/2/{token}\"><figcaption class=\"sec-1\"></figcaption></a></div>", html);
         Assert.Contains($" 6 links: {link}chamarra-acolchada-vino/4501/1/{token} ", s);
+        NoPasswordInUrls();
     }
 }

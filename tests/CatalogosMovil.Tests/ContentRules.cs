@@ -107,4 +107,15 @@ public class NotificationRules : AppTest
         Data(d => d["notifications"] = JsonNode.Parse("""[{"Id": 3, "Title": "Aviso nuevo", "Message": "Hola", "CreatedAt": "2026-03-05 09:07:00", "Publica": false}]"""));
         Assert.Equal(new[] { "row 1: Aviso nuevo | Hola | 05 Mar 2026 9:07 a. m." }, Items(Last("menu Catalogos", "menu Notificaciones")));
     }
+
+    [Fact]
+    public void A_notice_mentioning_null_is_listed_and_a_failed_request_says_so()
+    {
+        Fresh(d => d["notifications"] = JsonNode.Parse("""[{"Id": 4, "Title": "Video", "Message": "https://www.youtube.com/watch?v=null2026", "CreatedAt": "2026-03-05 09:07:00", "Publica": false}]"""));
+        Assert.Equal(new[] { "row 1: Video | https://www.youtube.com/watch?v=null2026 | 05 Mar 2026 9:07 a. m." }, Items(Run("menu Notificaciones")));
+        Data(d => d["down"] = new JsonArray("api.catalog-service.example"));
+        var s = Run("menu Catalogos", "menu Notificaciones");
+        Assert.Contains("alert: Sin conexión: Conectate a internet y vuelve a intentarlo.", s);
+        Assert.DoesNotContain("error:", s);
+    }
 }

@@ -10,9 +10,10 @@ public class FormRules : AppTest
     [InlineData("maria", "", true, "Introduzca su contraseña")]
     [InlineData("maria", "Mala123", true, "Usuario y/o contraseña incorrecta")]
     [InlineData("maria", "Secreta123", false, "No hay conexión.")]
-    public void Login_refuses_empty_fields_a_wrong_password_and_no_connection(string user, string pass, bool online, string toast)
+    [InlineData("maria", "Secreta123", true, "No hay conexión.", "shop.example")]
+    public void Login_refuses_empty_fields_a_wrong_password_and_no_connection(string user, string pass, bool online, string toast, string down = null)
     {
-        Fresh();
+        Fresh(d => { if (down != null) d["down"] = new JsonArray(down); });
         if (!online) Run("offline");
         var s = LogIn(user, pass);
         Assert.Contains("toast: " + toast + "\n", s);
@@ -24,9 +25,10 @@ public class FormRules : AppTest
     [InlineData("WhatsApp 5512345678", "alert: Enviado: Solicitud enviada, revisa tu WhatsApp.")]
     [InlineData("Correo Electrónico nadie@correo.example", "alert: Aviso: WhatsApp / Email no resgistrado")]
     [InlineData("", "alert: Aviso: Favor de capturar tu Correo Electrónico o WhatsApp")]
-    public void Recover_password_answers_sent_not_registered_or_fill_in(string typed, string alert)
+    [InlineData("WhatsApp 5512345678", "alert: Aviso: No hay conexión", "catalogos.example")]
+    public void Recover_password_answers_sent_not_registered_or_fill_in(string typed, string alert, string down = null)
     {
-        Fresh();
+        Fresh(d => { if (down != null) d["down"] = new JsonArray(down); });
         Run("menu Comprar", "tap ¿Olvidaste tu contraseña?");
         if (typed != "") Run("type " + typed);
         Assert.Contains(alert + "\n", Run("tap Solicitar"));

@@ -55,7 +55,8 @@ public class JobTests : AppTest
     [Fact]
     public void J05_Download_saves_the_pages_and_update_fetches_the_newer_version()
     {
-        Fresh();
+        Fresh(login: true);
+        Run("menu Catalogos");
         Assert.Contains("confirm: : ¿Descargar este catálogo?", Run("tap 2"));
         Assert.Equal("image: share_icon.png (tap)", Items(Run("ok"))[1]);
         var c = Stored(12);
@@ -70,6 +71,7 @@ public class JobTests : AppTest
         Assert.Equal("image: share_icon.png (tap)", Items(Run("ok"))[1]);
         c = Stored(12);
         Assert.Equal((4, 3, false, true), (c.Version, c.Pages.Count, c.Actualizable, c.Descargado));
+        NoPasswordInUrls();
     }
 
     [Fact]
@@ -91,6 +93,9 @@ public class JobTests : AppTest
             "image: https://cdn.example/promos/banner-temporada-movil.jpg", "carousel 1/1 (shown): https://cdn.example/promos/botines-30.jpg", "item 1: https://cdn.example/promos/botines-30.jpg (tap)",
             "image: https://cdn.example/promos/banner-afiliadas-movil.jpg", "carousel 1/1 (shown): https://cdn.example/promos/envio-gratis.jpg", "item 1: https://cdn.example/promos/envio-gratis.jpg (tap)" },
             Items(Run("tap Reinetntar")));
+        Data(d => d["down"] = new JsonArray("catalogs-api.example/api2/PromotionApp"));
+        Assert.Contains("loading hidden", Run("tap Descargar"));
+        Data(d => d.AsObject().Remove("down"));
         Assert.Contains("carousel 1/1 (shown): ~/Promos/Botines30%menos-promo.jpg", Run("tap Descargar"));
         Assert.Equal(new[] { 31, 32, 41, 42 }, Call<IList<Promotion>>(New("SqliteServicePromotions"), "GetPromotions").Select(p => p.Id).Order());
     }
@@ -115,6 +120,7 @@ public class JobTests : AppTest
         Assert.Equal((1, "maria", "María FernandaLópez Ríos", "Empresaria Elite", "93000100234017"),
             (new SqliteServiceSettings().GetSetting("Login").Status, Setting("User"), Setting("Name"), Setting("Category"), Setting("reference_paynet")));
         Assert.Superset(new HashSet<string> { "afiliada", "Empresaria_Elite", "100234", "zona_centro" }, FirebaseMessaging.Instance.Topics.ToHashSet());
+        NoPasswordInUrls();
     }
 
     [Fact]
@@ -150,9 +156,9 @@ public class JobTests : AppTest
     public void J12_Asistente_answers_a_question_with_text()
     {
         Fresh();
-        Assert.Equal(new[] { "label: Bienvenido/a soy el asistente virtual de Lumora, escribeme tus preguntas en el siguiente chat.", "label: cual es el horario",
+        Assert.Equal(new[] { "label: Bienvenido/a soy el asistente virtual de Lumora, escribeme tus preguntas en el siguiente chat.", "label: dudas & cual es el horario",
             "label: Atendemos de lunes a viernes de 9:00 a 18:00 y sábados de 9:00 a 14:00.", "label: También puedes escribirnos por WhatsApp.",
-            "entry: Haz tu consulta = \"\"", "image: send.png (tap)" }, Items(Last("menu Asistente", "type Haz tu consulta cual es el horario", "send Haz tu consulta")));
+            "entry: Haz tu consulta = \"\"", "image: send.png (tap)" }, Items(Last("menu Asistente", "type Haz tu consulta dudas & cual es el horario", "send Haz tu consulta")));
     }
 
     [Fact]
@@ -166,6 +172,14 @@ public class JobTests : AppTest
         Assert.Contains("share: Link para mis inscripciones https://catalog-store.example/afiliate/maria\n", Run("tap Toca aquí para compartir tu link"));
         Run("tap camera.png", "tap Seleccionar foto");
         Assert.StartsWith("https://cdn.example/uploads/avatars/100234-", (string)Get("https://catalogs-api.example/_standin/log")["avatars"]["100234"]);
+        var settings = new SqliteServiceSettings();
+        settings.Insert(new UserSetting { Name = "UserId", Value = "0", Status = 1 });
+        Assert.Contains("alert: Error: Ocurrio un error inesperado", Run("tap camera.png", "tap Seleccionar foto"));
+        settings.Insert(new UserSetting { Name = "Fnacimiento", Value = "1988-03-14", Status = 1 });
+        Data(d => d["down"] = new JsonArray("cdn.example"));
+        items = Items(Run("ok", "menu Catalogos", "menu Perfil"));
+        Assert.Contains("label: 1988-03-14", items);
+        Assert.Contains("image: profile_icon.png", items);
         Assert.Contains(LoggedOut, Run("tap Cerrar Sesión"));
         Assert.Equal((0, ""), (new SqliteServiceSettings().GetSetting("Login").Status, Setting("User")));
     }
@@ -225,7 +239,7 @@ public class JobTests : AppTest
         var items = Items(Run("menu Contacto"));
         Assert.Equal(new[] { "label: Corporativo Monterrey", "label: Oficinas Guadalajara", "label: CDMX" }, items.Where(i => i is "label: Corporativo Monterrey" or "label: Oficinas Guadalajara" or "label: CDMX"));
         Assert.Equal(28, items.Count);
-        var s = Run("menu Condiciones y Privacidad");
+        var s = Run("android 8.1.0", "menu Condiciones y Privacidad");
         Assert.Contains("open: https://tienda.example/politicas-del-sitio/\n", s);
         Assert.Contains("== Catálogos (MainGrid) ==", s);
     }
@@ -244,8 +258,14 @@ public class JobTests : AppTest
     {
         Fresh(login: true);
         var token = Token();
+        Run("android 8.1.0");
         foreach (var (page, path) in new[] { ("PedidoRapido", "pedidorapido"), ("MiNegocio", "minegocio"), ("MiRed", "miredgeneral") })
             Assert.Contains($"open: https://www.tienda.example/comercio/acceso-url/{path}/{token}\n", Run("open " + page, "back"));
         Assert.Contains($"web: https://catalogs.example/comercio/acceso-app/{token}\n", Run("open ERaltezoWebViewPage"));
+        NoPasswordInUrls();
+        Data(d => d["down"] = new JsonArray("tienda.example", "catalogs.example"));
+        foreach (var page in new[] { "PedidoRapido", "MiNegocio", "MiRed" })
+            Assert.Contains("alert: Sin conexión: Conectese a internet y vuelva a intentarlo", Run("back", "open " + page));
+        Assert.DoesNotContain("error:", Run("ok", "back", "open ERaltezoWebViewPage", "back", "menu Catalogos", "tap 1"));
     }
 }

@@ -7,6 +7,7 @@ public class WebViewRules : AppTest
 
     [Theory]
     [InlineData("", "https://otro.example/x", true)]
+    [InlineData("", "https://otro.example/x#inicio", true)]
     [InlineData("", "https://raltezo.example/comercio/mi-cuenta", false)]
     [InlineData("https://raltezo.example/orden/5", "https://banco.example/3ds", false)]
     public void Comprar_keeps_to_the_site_but_lets_a_payment_step_leave_it(string from, string url, bool cancelled)
@@ -65,6 +66,7 @@ public class WebViewRules : AppTest
     public void Store_web_view_keeps_to_the_store_shows_back_on_catalogs_and_asks_before_the_app_scheme()
     {
         Fresh(login: true);
+        Assert.Contains("(RaltezoWebViewPage) ==", Last("open ERaltezoWebViewPage", "back"));
         Run("open ERaltezoWebViewPage");
         Assert.Contains("button: <icon f060>", Run("web https://raltezo.example/comercio/catalogos/12"));
         Assert.Contains("web: cancelled https://otro.example/\n", Run("web https://otro.example/"));
