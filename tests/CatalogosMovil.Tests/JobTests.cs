@@ -94,9 +94,11 @@ public class JobTests : AppTest
             "image: https://cdn.example/promos/banner-afiliadas-movil.jpg", "carousel 1/1 (shown): https://cdn.example/promos/envio-gratis.jpg", "item 1: https://cdn.example/promos/envio-gratis.jpg (tap)" },
             Items(Run("tap Reinetntar")));
         Data(d => d["down"] = new JsonArray("catalogs-api.example/api2/PromotionApp"));
-        Assert.Contains("loading hidden", Run("tap Descargar"));
+        var failed = Run("tap Descargar");
+        Assert.Contains("loading hidden", failed);
+        Assert.DoesNotContain("error:", failed);
         Data(d => d.AsObject().Remove("down"));
-        Assert.Contains("carousel 1/1 (shown): ~/Promos/Botines30%menos-promo.jpg", Run("tap Descargar"));
+        Assert.Contains("carousel 1/1 (shown): ~/Promos/Botines30%menos-promo.jpg", Last("tap Reinetntar", "tap Descargar"));
         Assert.Equal(new[] { 31, 32, 41, 42 }, Call<IList<Promotion>>(New("SqliteServicePromotions"), "GetPromotions").Select(p => p.Id).Order());
     }
 

@@ -88,20 +88,28 @@ namespace CatalogosMovil.Views
         /// <summary>
         /// Promotions are downloaded only when GetCatalogsVersions returns something. "Version"
         /// must parse as an integer, otherwise Convert.ToInt32 throws before the download starts.
+        /// A request that fails gets an alert.
         /// </summary>
         public void Validations()
         {
             CatalogService catalogService = new CatalogService();
             PromotionsService promotionsService = new PromotionsService();
-            var catalogsVersions = catalogService.GetCatalogsVersions();
-            if (catalogsVersions != null)
+            try
             {
-                var version = _sqliteService.GetVersion();
-                var aja = Convert.ToInt32(catalogsVersions["Version"].ToString());
-                cargando.VerticalOptions = LayoutOptions.CenterAndExpand;
-                cargando.HorizontalOptions = LayoutOptions.CenterAndExpand;
-                cargando.Text = "Cargando";
-                promotionsService.DownloadPromotions(cargando);
+                var catalogsVersions = catalogService.GetCatalogsVersions();
+                if (catalogsVersions != null)
+                {
+                    var version = _sqliteService.GetVersion();
+                    var aja = Convert.ToInt32(catalogsVersions["Version"].ToString());
+                    cargando.VerticalOptions = LayoutOptions.CenterAndExpand;
+                    cargando.HorizontalOptions = LayoutOptions.CenterAndExpand;
+                    cargando.Text = "Cargando";
+                    promotionsService.DownloadPromotions(cargando);
+                }
+            }
+            catch (System.Net.WebException)
+            {
+                UserDialogs.Instance.Alert("Ha ocurrido un error, por favor intentelo mas tarde.");
             }
         }
 
@@ -274,7 +282,17 @@ namespace CatalogosMovil.Views
         {
             listView = new ListView();
             var _promotionsService = new PromotionsService();
-            JToken promotions = _promotionsService.getPromos();
+            JToken promotions;
+            try
+            {
+                promotions = _promotionsService.getPromos();
+            }
+            catch (System.Net.WebException)
+            {
+                // A request that fails gets an alert, and the page keeps what it shows.
+                UserDialogs.Instance.Alert("Ha ocurrido un error, por favor intentelo mas tarde.");
+                return;
+            }
             var user = _settings.GetSetting("Login");
 
             bool isLogin = user != null ? user.Status == 1 : false;
