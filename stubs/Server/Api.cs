@@ -31,12 +31,13 @@ public static class Api
         try
         {
             string p = (c.Request.Path.Value ?? "/").TrimEnd('/').ToLowerInvariant();
+            var d = Load();
             // A host (or host and path) the data lists under "down" drops the connection, as an unreachable service would.
-            if (Arr(Load(), "down").Any(h => (c.Request.Host.Host + c.Request.Path.Value).StartsWith(h!.ToString(), StringComparison.OrdinalIgnoreCase))) { c.Abort(); return; }
-            if (p.EndsWith("/service.asmx")) { await Carriers.Estafeta(c, Load()); return; }
-            if (p.EndsWith("/xmlshippingservlet")) { await Carriers.Dhl(c, Load()); return; }
+            if (Arr(d, "down").Any(h => (c.Request.Host.Host + c.Request.Path.Value).StartsWith(h!.ToString(), StringComparison.OrdinalIgnoreCase))) { c.Abort(); return; }
+            if (p.EndsWith("/service.asmx")) { await Carriers.Estafeta(c, d); return; }
+            if (p.EndsWith("/xmlshippingservlet")) { await Carriers.Dhl(c, d); return; }
             if (p == "/_standin/log") { await Json(c, Log()); return; }
-            if (p.StartsWith("/api2/") || p == "/api2") { await Api2(c, p[5..].TrimStart('/'), Load()); return; }
+            if (p.StartsWith("/api2/") || p == "/api2") { await Api2(c, p[5..].TrimStart('/'), d); return; }
             if (ImageExt.Any(p.EndsWith)) { await Image(c, p); return; }
             await Page(c);
         }
