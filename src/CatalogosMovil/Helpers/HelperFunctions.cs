@@ -60,10 +60,10 @@ namespace CatalogosMovil.Helpers
             foreach (var catalog in catalogs)
             {
                 string url = "/";
-                var slitt = catalog.LocalUrl.Split('/');
-                for (int i = 1; i <= slitt.Length - 2; i++)
+                var pathParts = catalog.LocalUrl.Split('/');
+                for (int i = 1; i <= pathParts.Length - 2; i++)
                 {
-                    url += slitt[i] + "/";
+                    url += pathParts[i] + "/";
                 }
                 Directory.Delete(url, true);
             }
@@ -73,17 +73,8 @@ namespace CatalogosMovil.Helpers
         {
             using var client = new WebClient();
             Uri uri = new Uri(url);
-            {
-                try
-                {
-                    client.Headers.Add("User-Agent: Other");
-                    client.DownloadFile(uri, localPath);
-                }
-                catch (Exception)
-                {
-                    throw;
-                }
-            }
+            client.Headers.Add("User-Agent: Other");
+            client.DownloadFile(uri, localPath);
         }
         public string GetLocalPath(string name, string folder)
         {
@@ -199,7 +190,6 @@ namespace CatalogosMovil.Helpers
                                     page = page + "</div>";
                                     break;
                                 case 7:
-                                    var link_img = $"{base_url}{jArray[0]["Slug"].ToString()}/{jArray[0]["ProductId"].ToString()}/{jArray[0]["TypeId"].ToString()}/{token}";
                                     page = page + $"<div class=\"zoom\"><img src=\"{item["PageUrl"].ToString()}\" alt=\"Image\" class=\"ios media\" />" +
                                                   $"<a href=\"{base_url}{jArray[0]["Slug"].ToString()}/{jArray[0]["ProductId"].ToString()}/{jArray[0]["TypeId"].ToString()}/{token}\">" +
                                                   $"<figcaption class=\"sec-1\"></figcaption></a></div>";
@@ -231,10 +221,9 @@ namespace CatalogosMovil.Helpers
             using (WebClient webClient = new WebClient())
             {
                 string page = "";
-                var id = catalogId;
                 webClient.Encoding = Encoding.UTF8;
                 var token = "";
-                var catalog = _sqliteService.GetById(id);
+                var catalog = _sqliteService.GetById(catalogId);
                 var base_url = "";
                 webClient.Headers.Remove("X-App-API-Key");
                 webClient.Headers.Add("X-App-API-Key", APP_KEY);
@@ -331,7 +320,6 @@ namespace CatalogosMovil.Helpers
                                     page = page + "</div>";
                                     break;
                                 case 7:
-                                    var link_img = $"{base_url}{jArray[0]["Slug"].ToString()}/{jArray[0]["ProductId"].ToString()}/{jArray[0]["TypeId"].ToString()}/{token}";
                                     page = page + $"<div class=\"zoom\"><img src=\"{item.PageUrl}\" alt=\"Image\" class=\"ios media\" />" +
                                                   $"<a href=\"{base_url}{jArray[0]["Slug"].ToString()}/{jArray[0]["ProductId"].ToString()}/{jArray[0]["TypeId"].ToString()}/{token}\">" +
                                                   $"<figcaption class=\"sec-1\"></figcaption></a></div>";
@@ -361,10 +349,9 @@ namespace CatalogosMovil.Helpers
             using (WebClient webClient = new WebClient())
             {
                 string page = "";
-                var id = catalogId;
                 webClient.Encoding = Encoding.UTF8;
                 var token = "";
-                var catalog = _sqliteService.GetById(id);
+                var catalog = _sqliteService.GetById(catalogId);
                 var base_url = "";
                 webClient.Headers.Remove("X-App-API-Key");
                 webClient.Headers.Add("X-App-API-Key", APP_KEY);
@@ -410,7 +397,7 @@ namespace CatalogosMovil.Helpers
                             {
 
                                 case 2:
-                                    page = page + $"<div class=\"zoom\"><img src=\"{(item.LocalUrl)}\" alt=\"Image\" class=\"ios media\" />";
+                                    page = page + $"<div class=\"zoom\"><img src=\"{item.LocalUrl}\" alt=\"Image\" class=\"ios media\" />";
 
                                     foreach (var subitem in jArray)
                                     {
@@ -421,7 +408,7 @@ namespace CatalogosMovil.Helpers
                                     page = page + "</div>";
                                     break;
                                 case 3:
-                                    page = page + $"<div class=\"zoom\"><img src=\"{(item.LocalUrl)}\" alt=\"Image\" class=\"ios media\" />";
+                                    page = page + $"<div class=\"zoom\"><img src=\"{item.LocalUrl}\" alt=\"Image\" class=\"ios media\" />";
                                     foreach (var subitem in jArray)
                                     {
                                         page = page + $"<a href=\"{base_url}{subitem["Slug"].ToString()}/{subitem["ProductId"].ToString()}/{subitem["TypeId"].ToString()}/{token}\">" +
@@ -431,7 +418,7 @@ namespace CatalogosMovil.Helpers
                                     page = page + "</div>";
                                     break;
                                 case 4:
-                                    page = page + $"<div class=\"zoom\"><img src=\"{(item.LocalUrl)}\" alt=\"Image\" class=\"ios media\" />";
+                                    page = page + $"<div class=\"zoom\"><img src=\"{item.LocalUrl}\" alt=\"Image\" class=\"ios media\" />";
                                     foreach (var subitem in jArray)
                                     {
                                         page = page + $"<a href=\"{base_url}{subitem["Slug"].ToString()}/{subitem["ProductId"].ToString()}/{subitem["TypeId"].ToString()}/{token}\">" +
@@ -441,7 +428,7 @@ namespace CatalogosMovil.Helpers
                                     page = page + "</div>";
                                     break;
                                 case 5:
-                                    page = page + $"<div class=\"zoom\"><img src=\"{(item.LocalUrl)}\" alt=\"Image\" class=\"ios media\" />";
+                                    page = page + $"<div class=\"zoom\"><img src=\"{item.LocalUrl}\" alt=\"Image\" class=\"ios media\" />";
                                     foreach (var subitem in jArray)
                                     {
                                         page = page + $"<a href=\"{base_url}{subitem["Slug"].ToString()}/{subitem["ProductId"].ToString()}/{subitem["TypeId"].ToString()}/{token}\">" +
@@ -451,7 +438,7 @@ namespace CatalogosMovil.Helpers
                                     page = page + "</div>";
                                     break;
                                 case 6:
-                                    page = page + $"<div class=\"zoom\"><img src=\"{(item.LocalUrl)}\" alt=\"Image\" class=\"ios media\" />";
+                                    page = page + $"<div class=\"zoom\"><img src=\"{item.LocalUrl}\" alt=\"Image\" class=\"ios media\" />";
                                     foreach (var subitem in jArray)
                                     {
                                         page = page + $"<a href=\"{base_url}{subitem["Slug"].ToString()}/{subitem["ProductId"].ToString()}/{subitem["TypeId"].ToString()}/{token}\">" +
@@ -461,8 +448,7 @@ namespace CatalogosMovil.Helpers
                                     page = page + "</div>";
                                     break;
                                 case 7:
-                                    var link_img = $"{base_url}{jArray[0]["Slug"].ToString()}/{jArray[0]["ProductId"].ToString()}/{jArray[0]["TypeId"].ToString()}/{token}";
-                                    page = page + $"<div class=\"zoom\"><img src=\"{(item.LocalUrl)}\" alt=\"Image\" class=\"ios media\" />" +
+                                    page = page + $"<div class=\"zoom\"><img src=\"{item.LocalUrl}\" alt=\"Image\" class=\"ios media\" />" +
                                                   $"<a href=\"{base_url}{jArray[0]["Slug"].ToString()}/{jArray[0]["ProductId"].ToString()}/{jArray[0]["TypeId"].ToString()}/{token}\">" +
                                                   $"<figcaption class=\"sec-1\"></figcaption></a></div>";
 
@@ -472,7 +458,7 @@ namespace CatalogosMovil.Helpers
                         }
                         else
                         {
-                            page = page + $"<div class=\"zoom\"><img src=\"{(item.LocalUrl)}\" alt=\"Image\" class=\"ios media\" /><a></a></div>";
+                            page = page + $"<div class=\"zoom\"><img src=\"{item.LocalUrl}\" alt=\"Image\" class=\"ios media\" /><a></a></div>";
                         }
                     }
                 }

@@ -15,12 +15,12 @@ namespace CatalogosMovil.Services
         private string APP_KEY = new Helpers.HelperFunctions().APP_KEY;
         private static readonly HttpClient client = new HttpClient();
 
-        public async Task<JToken> GetBotResponseAsync(string messsage)
+        public async Task<JToken> GetBotResponseAsync(string message)
         {
             System.Diagnostics.Debug.WriteLine("GetBotResponseAsync");
-            var profileInfo = Microsoft.Maui.Networking.Connectivity.Current;
+            var connectivity = Microsoft.Maui.Networking.Connectivity.Current;
 
-            if (profileInfo.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
+            if (connectivity.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
             {
                 try
                 {
@@ -30,7 +30,7 @@ namespace CatalogosMovil.Services
                     // added again; without that, each call would append another value.
                     client.DefaultRequestHeaders.Remove("X-App-API-Key");
                     client.DefaultRequestHeaders.Add("X-App-API-Key", APP_KEY);
-                    var response = await client.PostAsync("https://catalogs-api.example/api2/Bot?msg=" + Uri.EscapeDataString(messsage ?? ""), content);
+                    var response = await client.PostAsync("https://catalogs-api.example/api2/Bot?msg=" + Uri.EscapeDataString(message ?? ""), content);
                     var responseString = await response.Content.ReadAsStringAsync();
                     // The result of Replace is discarded, so the response string is parsed as it
                     // arrived.

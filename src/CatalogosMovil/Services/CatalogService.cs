@@ -27,9 +27,9 @@ namespace CatalogosMovil.Services
         public JToken GetCatalogsVersions()
         {
             System.Diagnostics.Debug.WriteLine("GetCatalogsVersions");
-            var profileInfo = Microsoft.Maui.Networking.Connectivity.Current;
-            Debug.WriteLine("connection: " + profileInfo.NetworkAccess.ToString());
-            if (profileInfo.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
+            var connectivity = Microsoft.Maui.Networking.Connectivity.Current;
+            Debug.WriteLine("connection: " + connectivity.NetworkAccess.ToString());
+            if (connectivity.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
             {
                 using (var webClient = new System.Net.WebClient())
                 {
@@ -54,8 +54,8 @@ namespace CatalogosMovil.Services
         public async Task GeneratePagesAsync(int id)
         {
             //request for all pages
-            var profileInfo = Microsoft.Maui.Networking.Connectivity.Current;
-            if (profileInfo.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
+            var connectivity = Microsoft.Maui.Networking.Connectivity.Current;
+            if (connectivity.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
             {
                 using (HttpClient webClient = new HttpClient())
                 {
@@ -107,14 +107,7 @@ namespace CatalogosMovil.Services
                         }
 
                         saved_catalog.PagesLayouts = layoutString;
-                        try
-                        {
-                            await _sqliteService.InsertAsync(saved_catalog);
-                        }
-                        catch (Exception e)
-                        {
-                            throw;
-                        }
+                        await _sqliteService.InsertAsync(saved_catalog);
                     }
                 }
             }
@@ -127,8 +120,8 @@ namespace CatalogosMovil.Services
         public async Task ProcessApiAsync(string _origen, Label catalogos)
         {
             System.Diagnostics.Debug.WriteLine("ProcessApiAsync");
-            var profileInfo = Microsoft.Maui.Networking.Connectivity.Current;
-            if (profileInfo.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
+            var connectivity = Microsoft.Maui.Networking.Connectivity.Current;
+            if (connectivity.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
             {
                 using (var webClient = new System.Net.WebClient())
                 {
@@ -143,25 +136,25 @@ namespace CatalogosMovil.Services
                     if (!result.Contains("Object not found"))
                     {
                         var jsonArray = JArray.Parse(result);                        
-                        var deleteds = "";
+                        var serverIds = "";
                         int iteratorJSON = 0;
-                        var deletedsIds = new List<int>();
+                        var serverIdList = new List<int>();
                         var dbCatalogs = _sqliteService.GetAll();
                         foreach (var obj in jsonArray)
                         {
                             // Builds a comma list of server Ids with no trailing comma. For Ids 3,
                             // 7 and 9 the list is "3,7,9".
                             var separatorToken = ((jsonArray.Count - 1) != iteratorJSON) ? "," : "";
-                            deleteds = deleteds + obj["Id"]?.ToString() + separatorToken;
-                            deletedsIds.Add(System.Convert.ToInt32(obj["Id"].ToString()));
+                            serverIds = serverIds + obj["Id"]?.ToString() + separatorToken;
+                            serverIdList.Add(System.Convert.ToInt32(obj["Id"].ToString()));
                             iteratorJSON++;
                         }
 
                         //delete files of catalog to delete
-                        var listCatToDelete = dbCatalogs.Where(x => !deletedsIds.Contains(x.Id)).ToList();
+                        var listCatToDelete = dbCatalogs.Where(x => !serverIdList.Contains(x.Id)).ToList();
                         helpers.DeleteFiles(listCatToDelete);
                         //delete catalog in db
-                        _sqliteService.DeleteCatalog(deleteds);
+                        _sqliteService.DeleteCatalog(serverIds);
 
                         int i = 0;
                         while (i <= jsonArray.Count - 1)
@@ -235,15 +228,8 @@ namespace CatalogosMovil.Services
 
                                         _sqliteService.DeleteCatalog(catalog.Id);
 
-                                        try
-                                        {
-                                            catalog.PagesLayouts = "";
-                                            await _sqliteService.InsertAsync(catalog);
-                                        }
-                                        catch (Exception e)
-                                        {
-                                            throw e;
-                                        }
+                                        catalog.PagesLayouts = "";
+                                        await _sqliteService.InsertAsync(catalog);
                                     }
                                     else
                                     {
@@ -255,27 +241,13 @@ namespace CatalogosMovil.Services
                                         {
                                             catalog.PagesLayouts = "";
                                         }
-                                        try
-                                        {
-                                            await _sqliteService.InsertAsync(catalog);
-                                        }
-                                        catch (Exception e)
-                                        {
-                                            throw;
-                                        }
+                                        await _sqliteService.InsertAsync(catalog);
                                     }
                                 }
                                 else
                                 {
                                     catalog.Actualizable = true;
-                                    try
-                                    {
-                                        await _sqliteService.InsertAsync(catalog);
-                                    }
-                                    catch (Exception e)
-                                    {
-                                        throw;
-                                    }
+                                    await _sqliteService.InsertAsync(catalog);
                                 }
                             }                            
                             i++;

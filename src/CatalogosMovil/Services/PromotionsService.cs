@@ -23,8 +23,8 @@ namespace CatalogosMovil.Services
         /// </summary>
         public void DownloadPromotions(Label catalogos)
         {
-            var profileInfo = Microsoft.Maui.Networking.Connectivity.Current;
-            if (profileInfo.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
+            var connectivity = Microsoft.Maui.Networking.Connectivity.Current;
+            if (connectivity.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
             {
                 // Dialog updates are marshalled to the main thread because this method blocks on
                 // network I/O and may run off the UI thread.
@@ -49,39 +49,39 @@ namespace CatalogosMovil.Services
                         {
                             var jsonArray = JArray.Parse(result);
 
-                            var categoriesDeleteds = "";
-                            var PromotionsDeleteds = "";
-                            var DetailsDeleteds = "";
-                            var categories_deleteds = new List<int>();
-                            var promotions_deleteds = new List<int>();
-                            var details_deleteds = new List<int>();
+                            var categoryIds = "";
+                            var promotionIds = "";
+                            var detailIds = "";
+                            var categoryIdList = new List<int>();
+                            var promotionIdList = new List<int>();
+                            var detailIdList = new List<int>();
 
                             // Collects the Ids at all three levels. Each Id is followed by a comma,
                             // and the trailing commas are trimmed further down.
                             foreach (var obj in jsonArray)
                             {
-                                categoriesDeleteds = categoriesDeleteds + obj["Id"]?.ToString() + ",";
-                                categories_deleteds.Add(System.Convert.ToInt32(obj["Id"].ToString()));
+                                categoryIds = categoryIds + obj["Id"]?.ToString() + ",";
+                                categoryIdList.Add(System.Convert.ToInt32(obj["Id"].ToString()));
 
                                 foreach (var item in obj["PromotionsApp"])
                                 {
-                                    PromotionsDeleteds = PromotionsDeleteds + item["Id"]?.ToString() + ",";
-                                    promotions_deleteds.Add(System.Convert.ToInt32(item["Id"].ToString()));
+                                    promotionIds = promotionIds + item["Id"]?.ToString() + ",";
+                                    promotionIdList.Add(System.Convert.ToInt32(item["Id"].ToString()));
                                     foreach (var detail in item["PromotionsDetails"])
                                     {
-                                        DetailsDeleteds = DetailsDeleteds + detail["Id"]?.ToString() + ",";
-                                        details_deleteds.Add(System.Convert.ToInt32(detail["Id"].ToString()));
+                                        detailIds = detailIds + detail["Id"]?.ToString() + ",";
+                                        detailIdList.Add(System.Convert.ToInt32(detail["Id"].ToString()));
                                     }
                                 }
                             }
 
-                            categoriesDeleteds = categoriesDeleteds.Trim(',');
-                            PromotionsDeleteds = PromotionsDeleteds.Trim(',');
-                            DetailsDeleteds = DetailsDeleteds.Trim(',');
+                            categoryIds = categoryIds.Trim(',');
+                            promotionIds = promotionIds.Trim(',');
+                            detailIds = detailIds.Trim(',');
 
                             // Details, promotions and categories are passed to DeleteCat in that
                             // order, child level first.
-                            _sqliteServicePromotions.DeleteCat(DetailsDeleteds, PromotionsDeleteds, categoriesDeleteds);
+                            _sqliteServicePromotions.DeleteCat(detailIds, promotionIds, categoryIds);
 
                             for (int i = 0; i <= jsonArray.Count - 1; i++)
                             {
@@ -146,14 +146,7 @@ namespace CatalogosMovil.Services
                                 }
 
                                 promoCategory.Promotions = promotions;
-                                try
-                                {
-                                    _sqliteServicePromotions.Insert(promoCategory);
-                                }
-                                catch (Exception e)
-                                {
-                                    throw e;
-                                }
+                                _sqliteServicePromotions.Insert(promoCategory);
                             }
                         }
                     }
@@ -175,8 +168,8 @@ namespace CatalogosMovil.Services
         /// <returns></returns>
         public JToken getPromos()
         {
-            var profileInfo = Microsoft.Maui.Networking.Connectivity.Current;
-            if (profileInfo.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
+            var connectivity = Microsoft.Maui.Networking.Connectivity.Current;
+            if (connectivity.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
             {
                 using (var webClient = new System.Net.WebClient())
                 {
@@ -203,10 +196,10 @@ namespace CatalogosMovil.Services
         /// Request a la Api para obtener los json de las promociones
         /// </summary>
         /// <returns></returns>
-        public JToken getPromoDetail(int id, int promo_id)
+        public JToken getPromoDetail(int id, int categoryId)
         {
-            var profileInfo = Microsoft.Maui.Networking.Connectivity.Current;
-            if (profileInfo.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
+            var connectivity = Microsoft.Maui.Networking.Connectivity.Current;
+            if (connectivity.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
             {
                 using (var webClient = new System.Net.WebClient())
                 {
@@ -217,7 +210,7 @@ namespace CatalogosMovil.Services
                     {
                         var jsonArray = JArray.Parse(result);
                         // Without a category id (route promotiondetails?id=) the category holding the promotion is used.
-                        var categoryRequested = jsonArray.Where(x => promo_id == 0 ? x["PromotionsApp"].Any(p => (string)p.SelectToken("Id") == id.ToString()) : (string)x.SelectToken("Id") == promo_id.ToString()).FirstOrDefault();
+                        var categoryRequested = jsonArray.Where(x => categoryId == 0 ? x["PromotionsApp"].Any(p => (string)p.SelectToken("Id") == id.ToString()) : (string)x.SelectToken("Id") == categoryId.ToString()).FirstOrDefault();
                         var promotionRequested = categoryRequested["PromotionsApp"].Where(x => (string)x.SelectToken("Id") == id.ToString()).FirstOrDefault();
 
                         return promotionRequested;

@@ -11,7 +11,7 @@ namespace CatalogosMovil.Services
 {
     class UserService
     {
-        public string GetUsetToken()
+        public string GetUserToken()
         {
 
 
@@ -40,7 +40,7 @@ namespace CatalogosMovil.Services
 
                     var response = System.Text.Encoding.UTF8.GetString(respBytes);
 
-                    return (System.Convert.ToString(JArray.Parse("[" + response + "]")[0]["access_token"]));
+                    return System.Convert.ToString(JArray.Parse("[" + response + "]")[0]["access_token"]);
                 }
             }
             return "";
@@ -57,8 +57,6 @@ namespace CatalogosMovil.Services
 
             using (var webClient = new WebClient())
             {
-                var login = sqliteSettings.GetSetting("Login");
-
                 webClient.Headers.Remove("X-App-API-Key");
                 webClient.Headers.Remove("X-User-Access-Token");
 
@@ -96,7 +94,7 @@ namespace CatalogosMovil.Services
 
         public async Task UpdatePhotoProfileAsync(string urlImage)
         {
-            var USER_KEY = GetUsetToken();
+            var USER_KEY = GetUserToken();
 
             var helperFunctions = new HelperFunctions();
             var APP_KEY = helperFunctions.APP_KEY;

@@ -79,7 +79,7 @@ public class Pedido : ContentPage
         {
             
 
-            string token = userService.GetUsetToken();
+            string token = userService.GetUserToken();
             // An empty token means the user has no session. The alert is shown and the payment
             // methods section below is still built.
             if (token != "")
@@ -141,7 +141,7 @@ public class Pedido : ContentPage
                             var result = await UserDialogs.Instance.ConfirmAsync(confirmConfig);
                             if (result)
                             {
-                                string userToken = userService.GetUsetToken();
+                                string userToken = userService.GetUserToken();
 
                                 // The payment URL is built from the order id and the order's own
                                 // token taken from the server response. Both values are placed in

@@ -16,13 +16,13 @@ namespace CatalogosMovil.Views;
 public class PromotionDetails : ContentPage
 {
     public int _id { get; set; }
-    public int _promo_id { get; set; }
+    public int _categoryId { get; set; }
     SqliteServicePromotions _sqliteServicePromotions = new SqliteServicePromotions();
 
-    public PromotionDetails(int id = 0, int promo_id = 0)
+    public PromotionDetails(int id = 0, int categoryId = 0)
     {
         _id = id;
-        _promo_id = promo_id;
+        _categoryId = categoryId;
     }
 
     protected override void OnAppearing()
@@ -53,7 +53,7 @@ public class PromotionDetails : ContentPage
     public void PaintOnline()
     {
         PromotionsService _promotionsService = new PromotionsService();
-        JToken promo = _promotionsService.getPromoDetail(_id, _promo_id);
+        JToken promo = _promotionsService.getPromoDetail(_id, _categoryId);
         On<iOS>().SetLargeTitleDisplay(LargeTitleDisplayMode.Never);
         Title = promo["Name"].ToString();
 

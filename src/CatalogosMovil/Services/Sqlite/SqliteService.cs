@@ -30,10 +30,10 @@ namespace CatalogosMovil.Services.Sqlite
             _sqlConAsync = new SQLiteAsyncConnection(dbPath, storeDateTimeAsTicks: true);
             _sqlCon = new SQLiteConnection(dbPath, storeDateTimeAsTicks: true);
 
-            CreateDatabaseAsync();
+            CreateDatabase();
         }
 
-        public void CreateDatabaseAsync()
+        public void CreateDatabase()
         {
             _sqlCon.CreateTable<Page>(CreateFlags.None);
             _sqlCon.CreateTable<Catalog>(CreateFlags.None);
@@ -47,7 +47,6 @@ namespace CatalogosMovil.Services.Sqlite
 
         public IList<Page> GetAllPages(int id)
         {
-            var x = new Catalog();
             return _sqlCon.GetAllWithChildren<Page>(x => x.CatalogId == id);
         }
 
@@ -119,21 +118,19 @@ namespace CatalogosMovil.Services.Sqlite
 
         public int GetVersion()
         {
-            int vValue = 0;
-            var item = new VersionControl();
+            int version = 0;
             var query = _sqlCon.Table<VersionControl>().OrderByDescending(x => x.Version).FirstOrDefault();
             if (query != null)
             {
-                vValue = query.Version;
+                version = query.Version;
             }
 
-            return vValue;
+            return version;
         }
 
         public int GetCatalogVersion(int catalogId)
         {
             var query = 0;
-            var item = new Catalog();
             var itemConsult = _sqlCon.Table<Catalog>().Where(x => x.Id == catalogId).FirstOrDefault();
             if (itemConsult != null)
             {
@@ -146,7 +143,6 @@ namespace CatalogosMovil.Services.Sqlite
         public string GetPage(int catalogId)
         {
             var query = "";
-            var item = new Catalog();
             var itemConsult = _sqlCon.Table<Catalog>().Where(x => x.Id == catalogId).FirstOrDefault();
             if (itemConsult != null)
             {
@@ -159,7 +155,6 @@ namespace CatalogosMovil.Services.Sqlite
         public void AddVersion(int version_actual_admin)
         {
             var item = new VersionControl();
-            var server = _sqlCon.Table<VersionControl>().OrderByDescending(x => x.Id).FirstOrDefault();
 
             item.Version = version_actual_admin;
             item.VersionName = "Versión numero: " + version_actual_admin;

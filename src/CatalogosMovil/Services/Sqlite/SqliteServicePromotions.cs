@@ -19,10 +19,10 @@ namespace CatalogosMovil.Services.Sqlite
             var dependencyService = DependencyService.Get<IPathService>();
             var dbPath = dependencyService.GetDatabasePath();
             _sqlCon = new SQLiteConnection(dbPath, storeDateTimeAsTicks: true);
-            CreateDatabaseAsync();
+            CreateDatabase();
         }
 
-        public void CreateDatabaseAsync()
+        public void CreateDatabase()
         {
             _sqlCon.CreateTable<PromotionCategory>(CreateFlags.None);
             _sqlCon.CreateTable<Promotion>(CreateFlags.None);

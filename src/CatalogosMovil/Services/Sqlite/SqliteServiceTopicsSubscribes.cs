@@ -20,17 +20,17 @@ namespace CatalogosMovil.Services.Sqlite
             var dependencyService = DependencyService.Get<IPathService>();
             var dbPath = dependencyService.GetDatabasePath();
             _sqlCon = new SQLiteConnection(dbPath, storeDateTimeAsTicks: true);
-            CreateDatabaseAsync();
+            CreateDatabase();
         }
 
-        public void CreateDatabaseAsync()
+        public void CreateDatabase()
         {
             _sqlCon.CreateTable<TopicsSubscribes>(CreateFlags.None);
         }
 
         public IList<TopicsSubscribes> GetAll()
         {
-            return _sqlCon.GetAllWithChildren<TopicsSubscribes>().Where(x => x.Topic != "catalogos").ToList(); ;
+            return _sqlCon.GetAllWithChildren<TopicsSubscribes>().Where(x => x.Topic != "catalogos").ToList();
         }
 
         public void Insert(TopicsSubscribes topic)
@@ -51,7 +51,7 @@ namespace CatalogosMovil.Services.Sqlite
             return _sqlCon.Table<TopicsSubscribes>().Where(x => x.Topic.Trim() == topic.Trim()).FirstOrDefault();
         }
 
-        public void DeletePages(string topic)
+        public void Delete(string topic)
         {
             _sqlCon.Execute("delete from TopicsSubscribes where Topic = ?;", topic);
         }
