@@ -210,7 +210,7 @@ public class Login : ContentPage
 							_sqlite.Insert(data_);
 
 							data_.Name = "Name";
-							data_.Value = Convert.ToString(json[0]["first_name"]) + Convert.ToString(json[0]["last_name"]); ;
+							data_.Value = Convert.ToString(json[0]["first_name"]) + Convert.ToString(json[0]["last_name"]);
 							data_.Status = 1;
 							_sqlite.Insert(data_);
 
@@ -354,9 +354,9 @@ public class Login : ContentPage
             if (response != null)
 			{
 				int localVersion = _sqliteService.GetVersion();
-				int apiiVersion = Convert.ToInt32(response["Version"].ToString());
+				int apiVersion = Convert.ToInt32(response["Version"].ToString());
 
-				if (apiiVersion != 0 && localVersion < apiiVersion)
+				if (apiVersion != 0 && localVersion < apiVersion)
 				{
 					Label loading = new Label();
 					loading.VerticalOptions = LayoutOptions.CenterAndExpand;
@@ -365,7 +365,7 @@ public class Login : ContentPage
 
 					await _catalogService.ProcessApiAsync("", loading);
 
-					_sqliteService.AddVersion(apiiVersion);
+					_sqliteService.AddVersion(apiVersion);
 				}
 			}
 		}

@@ -124,7 +124,6 @@ public partial class MainGrid : ContentPage
     public void Paint()
     {
         int x = 0;
-        int y = 0;
 
         var data = _sqliteService.GetAll();
         IList<Catalog> list = new List<Catalog>(data);
@@ -143,7 +142,6 @@ public partial class MainGrid : ContentPage
 
         int index = 0;
 
-        Label[] labels = new Label[data.Count()];
         if (list.Count() != 0)
         {
             foreach (var item in list)
@@ -373,7 +371,6 @@ public partial class MainGrid : ContentPage
                 grid.Add(frame, index, x);
 
                 ++index;
-                ++y;
             }
 
             this.listView.Visual = VisualMarker.Default;
@@ -519,8 +516,7 @@ public partial class MainGrid : ContentPage
 
                         foreach (var newPage in jsonArray[i]["Pages"])
                         {
-                            var localPath = "";
-                            localPath = GetLocalPath(nameCatalog + "-" + page, nameCatalog + "/" + "Pages");
+                            var localPath = GetLocalPath(nameCatalog + "-" + page, nameCatalog + "/" + "Pages");
 
                             pages.Add(new Page()
                             {
@@ -540,15 +536,8 @@ public partial class MainGrid : ContentPage
                         catalog.Actualizable = false;
                         catalog.Descargado = true;
 
-                        try
-                        {
-                            catalog.PagesLayouts = "";
-                            await _sqliteService.InsertAsync(catalog);
-                        }
-                        catch (Exception ex)
-                        {
-                            throw ex;
-                        }
+                        catalog.PagesLayouts = "";
+                        await _sqliteService.InsertAsync(catalog);
                     }
                 }
             }
@@ -558,13 +547,13 @@ public partial class MainGrid : ContentPage
 
     public void DeleteFiles(Catalog catalog)
     {
-        string[] splittedPdfPath = catalog.LocalUrl.Split('/');
+        string[] pathParts = catalog.LocalUrl.Split('/');
 
         string path = "/";
 
-        for (int i = 1; i <= splittedPdfPath.Length - 2; i++)
+        for (int i = 1; i <= pathParts.Length - 2; i++)
         {
-            path = path + splittedPdfPath[i] + "/";
+            path = path + pathParts[i] + "/";
         }
 
         Directory.Delete(path + "/" + "Pages", true);
@@ -658,7 +647,7 @@ public partial class MainGrid : ContentPage
 
                     if (item.LayoutId != 1 && !stringPageLayouts.Contains("null"))
                     {
-                        JArray jsonPageLayoyts = JArray.Parse(stringPageLayouts);
+                        JArray jsonPageLayouts = JArray.Parse(stringPageLayouts);
 
                         layout = item.LayoutId;
 
@@ -667,59 +656,58 @@ public partial class MainGrid : ContentPage
                             case 2:
                                 html = html + @"<div class=""zoom""><img src=""" + item.LocalUrl + @""" alt=""Image"" class=""ios media"" />";
 
-                                foreach (var newPagesLayout in jsonPageLayoyts)
+                                foreach (var newPagesLayout in jsonPageLayouts)
                                 {
                                     html = html + @"<a href=""" + link + newPagesLayout["Slug"].ToString() + "/" + newPagesLayout["ProductId"].ToString() + "/" + newPagesLayout["TypeId"].ToString() + "/" + token + @"""><figcaption class=""sec-h2-" + count + @"""></figcaption></a>";
                                     count++;
                                 }
-                                html = html += "</div>";
+                                html += "</div>";
                                 break;
                             case 3:
                                 html = html + @"<div class=""zoom""><img src=""" + item.LocalUrl + @""" alt=""Image"" class=""ios media"" />";
 
-                                foreach (var newPagesLayout in jsonPageLayoyts)
+                                foreach (var newPagesLayout in jsonPageLayouts)
                                 {
                                     html = html + @"<a href=""" + link + newPagesLayout["Slug"].ToString() + "/" + newPagesLayout["ProductId"].ToString() + "/" + newPagesLayout["TypeId"].ToString() + "/" + token + @"""><figcaption class=""sec-h3-" + count + @"""></figcaption></a>";
                                     count++;
                                 }
-                                html = html += "</div>";
+                                html += "</div>";
                                 break;
                             case 4:
                                 html = html + @"<div class=""zoom""><img src=""" + item.LocalUrl + @""" alt=""Image"" class=""ios media"" />";
 
-                                foreach (var newPagesLayout in jsonPageLayoyts)
+                                foreach (var newPagesLayout in jsonPageLayouts)
                                 {
                                     html = html + @"<a href=""" + link + newPagesLayout["Slug"].ToString() + "/" + newPagesLayout["ProductId"].ToString() + "/" + newPagesLayout["TypeId"].ToString() + "/" + token + @"""><figcaption class=""sec-h4-" + count + @"""></figcaption></a>";
                                     count++;
                                 }
-                                html = html += "</div>";
+                                html += "</div>";
                                 break;
                             case 5:
                                 html = html + @"<div class=""zoom""><img src=""" + item.LocalUrl + @""" alt=""Image"" class=""ios media"" />";
 
-                                foreach (var newPagesLayout in jsonPageLayoyts)
+                                foreach (var newPagesLayout in jsonPageLayouts)
                                 {
                                     html = html + @"<a href=""" + link + newPagesLayout["Slug"].ToString() + "/" + newPagesLayout["ProductId"].ToString() + "/" + newPagesLayout["TypeId"].ToString() + "/" + token + @"""><figcaption class=""sec-v2-" + count + @"""></figcaption></a>";
                                     count++;
                                 }
 
-                                html = html += "</div>";
+                                html += "</div>";
                                 break;
                             case 6:
                                 html = html + @"<div class=""zoom""><img src=""" + item.LocalUrl + @""" alt=""Image"" class=""ios media"" />";
 
-                                foreach (var newPagesLayout in jsonPageLayoyts)
+                                foreach (var newPagesLayout in jsonPageLayouts)
                                 {
                                     html = html + @"<a href=""" + link + newPagesLayout["Slug"].ToString() + "/" + newPagesLayout["ProductId"].ToString() + "/" + newPagesLayout["TypeId"].ToString() + "/" + token + @"""><figcaption class=""sec-v3-" + count + @"""></figcaption></a>";
                                     count++;
                                 }
 
-                                html = html += "</div>";
+                                html += "</div>";
                                 break;
                             case 7:
-                                var url = link + jsonPageLayoyts[0]["Slug"].ToString() + "/" + jsonPageLayoyts[0]["ProductId"].ToString() + "/" + jsonPageLayoyts[0]["TypeId"].ToString() + "/" + token;
                                 //Jalar solo el primer registro
-                                html = html + @"<div class=""zoom""><img src=""" + item.LocalUrl + @""" alt=""Image"" class=""ios media"" /><a href=""" + link + jsonPageLayoyts[0]["Slug"].ToString() + "/" + jsonPageLayoyts[0]["ProductId"].ToString() + "/" + jsonPageLayoyts[0]["TypeId"].ToString() + "/" + token + @"""><figcaption class=""sec-1""></figcaption></a></div>";
+                                html = html + @"<div class=""zoom""><img src=""" + item.LocalUrl + @""" alt=""Image"" class=""ios media"" /><a href=""" + link + jsonPageLayouts[0]["Slug"].ToString() + "/" + jsonPageLayouts[0]["ProductId"].ToString() + "/" + jsonPageLayouts[0]["TypeId"].ToString() + "/" + token + @"""><figcaption class=""sec-1""></figcaption></a></div>";
                                 break;
                         }
                     }

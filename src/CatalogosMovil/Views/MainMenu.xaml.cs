@@ -30,8 +30,8 @@ public partial class MainMenu : ContentPage
     protected override async void OnAppearing()
     {        
         base.OnAppearing();
-        var d = _sqliteService.GetAll();
-        if (DeviceInfo.Platform == DevicePlatform.iOS && d.Count > 0)
+        var catalogs = _sqliteService.GetAll();
+        if (DeviceInfo.Platform == DevicePlatform.iOS && catalogs.Count > 0)
         {
             if (!_sqliteService.GetAll()[0].LocalUrl.Contains(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments)))
             {
@@ -62,11 +62,11 @@ public partial class MainMenu : ContentPage
         var json = _catalogService.GetCatalogsVersions();
         if (json != null)
         {
-            int Version = _sqliteService.GetVersion();
-            int VersionAPI = Convert.ToInt32(json["Version"].ToString());
-            if (VersionAPI != 0)
+            int localVersion = _sqliteService.GetVersion();
+            int serverVersion = Convert.ToInt32(json["Version"].ToString());
+            if (serverVersion != 0)
             {
-                if (Version < VersionAPI)
+                if (localVersion < serverVersion)
                 {
                     var loadingLabel = new Label
                     {
@@ -76,7 +76,7 @@ public partial class MainMenu : ContentPage
                     };
 
                     await _catalogService.ProcessApiAsync("", loadingLabel);
-                    _sqliteService.AddVersion(VersionAPI);
+                    _sqliteService.AddVersion(serverVersion);
                 }
             }
         }

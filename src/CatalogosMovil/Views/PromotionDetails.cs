@@ -43,8 +43,8 @@ public class PromotionDetails : ContentPage
             {
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
-                    var framaGlobal = new Label { Text = "Sin conexión, por favor conectese a internet.", HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand };
-                    Content = framaGlobal;
+                    var offlineLabel = new Label { Text = "Sin conexión, por favor conectese a internet.", HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand };
+                    Content = offlineLabel;
                 });
             }
         }

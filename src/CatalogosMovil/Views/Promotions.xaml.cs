@@ -100,7 +100,7 @@ namespace CatalogosMovil.Views
                 if (catalogsVersions != null)
                 {
                     var version = _sqliteService.GetVersion();
-                    var aja = Convert.ToInt32(catalogsVersions["Version"].ToString());
+                    var serverVersion = Convert.ToInt32(catalogsVersions["Version"].ToString());
                     cargando.VerticalOptions = LayoutOptions.CenterAndExpand;
                     cargando.HorizontalOptions = LayoutOptions.CenterAndExpand;
                     cargando.Text = "Cargando";
@@ -144,7 +144,6 @@ namespace CatalogosMovil.Views
 
                     if (categoria.Promotions.Count > 0)
                     {
-                        var promotionCategory = new Grid();
                         var category = new StackLayout();
                         category.SetDynamicResource(VisualElement.BackgroundColorProperty, "backgroundColor");
                         category.Padding = new Thickness(0, 0, 0, 50);
@@ -177,12 +176,8 @@ namespace CatalogosMovil.Views
 
                         }
 
-                        double widthDouble = width;
-
-                        double heightDouble = widthDouble / aspect;
-
-                        imageBanner.WidthRequest = widthDouble;
-                        imageBanner.HeightRequest = heightDouble;
+                        imageBanner.WidthRequest = width;
+                        imageBanner.HeightRequest = width / aspect;
                         imageBanner.Aspect = Aspect.Fill;
 
                         category.Children.Add(imageBanner);
@@ -317,7 +312,6 @@ namespace CatalogosMovil.Views
 
                     if (categoria["PromotionsApp"].Count() > 0)
                     {
-                        var promotionCategory = new Grid();
                         var category = new StackLayout();
                         category.Padding = new Thickness(0, 0, 0, 50);
                         var imageBanner = new Image();
@@ -346,12 +340,8 @@ namespace CatalogosMovil.Views
 
                         }
 
-                        double widthDouble = width;
-
-                        double heightDouble = widthDouble / aspect;
-
-                        imageBanner.WidthRequest = widthDouble;
-                        imageBanner.HeightRequest = heightDouble;
+                        imageBanner.WidthRequest = width;
+                        imageBanner.HeightRequest = width / aspect;
                         imageBanner.Aspect = Aspect.Fill;
                         category.Children.Add(imageBanner);
 
@@ -399,7 +389,6 @@ namespace CatalogosMovil.Views
                     await Task.Run(() => Validations());
                     await Shell.Current.GoToAsync($"//tabbar/MainGrid");
                     _pintado = false;
-                    var a = new Promotions();
 
                     App.Current.MainPage = new AppShell(false, false);
 
