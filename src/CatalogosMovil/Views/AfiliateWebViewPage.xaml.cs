@@ -82,7 +82,7 @@ namespace CatalogosMovil.Views
                     VerticalOptions = LayoutOptions.StartAndExpand,
                     HorizontalOptions = LayoutOptions.Center,
                 };
-                buttonReintento.Clicked += (object e, EventArgs s) =>
+                buttonReintento.Clicked += (s, e) =>
                 {
                     Paint();
                 };
@@ -119,12 +119,12 @@ namespace CatalogosMovil.Views
                     Console.WriteLine("JavaScript execution failed: " + ex.Message);
                 }
 
-                Models.UserSetting UserSetting = UserSettings.GetSetting("Login");
-                if (UserSetting != null)
+                Models.UserSetting login = UserSettings.GetSetting("Login");
+                if (login != null)
                 {
                     // Status 1 marks a stored business session; choosing Comercio leaves this page
                     // for the business web view, and cancelling or Publico stays here.
-                    if (UserSetting.Status == 1)
+                    if (login.Status == 1)
                     {
                         string action = await DisplayActionSheet("Este inicio de sesion es para clientes publicos, deseas continuar?", "Cancelar", null,
                         "Comercio", "Publico");
@@ -191,10 +191,10 @@ namespace CatalogosMovil.Views
             {
                 if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                 {
-                    Models.UserSetting UserSetting = UserSettings.GetSetting("Login");
-                    if (UserSetting != null)
+                    Models.UserSetting login = UserSettings.GetSetting("Login");
+                    if (login != null)
                     {
-                        if (UserSetting.Status == 1)
+                        if (login.Status == 1)
                         {
                             // Quotes are backslash-escaped before the name is appended, so a name
                             // containing ' or " becomes part of the path with a backslash in

@@ -71,7 +71,7 @@ public partial class Bot : ContentPage
         InitializeComponent();
 
 
-        //5.2. mensaje inicial del chat
+        // mensaje inicial del chat
         StackLayout layout = new StackLayout();
         layout.Children.Add(
             new Label
@@ -183,13 +183,13 @@ public partial class Bot : ContentPage
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
                 // A null response draws nothing at all; no typing animation or bubble is added.
-                JToken? intenr = await botService.GetBotResponseAsync(text);
-                if (intenr != null)
+                JToken? intent = await botService.GetBotResponseAsync(text);
+                if (intent != null)
                 {
                     // Questions the agent could not match reach its fallback intent. They are
                     // reported to the server, and the fallback's own reply is still displayed
                     // afterwards.
-                    if (intenr["Intent"]["DisplayName"].ToString() == "Default Fallback Intent")
+                    if (intent["Intent"]["DisplayName"].ToString() == "Default Fallback Intent")
                     {
                         await InsertUnknownIntentAsync(text);
 
@@ -199,9 +199,9 @@ public partial class Bot : ContentPage
                     // non-empty Card, every message is drawn as a card, otherwise every message is
                     // read as text. A response that mixes both kinds is rendered by the first
                     // one's type.
-                    if (intenr["FulfillmentMessages"][0]["Card"].Count() != 0)
+                    if (intent["FulfillmentMessages"][0]["Card"].Count() != 0)
                     {
-                        foreach (var item in intenr["FulfillmentMessages"])
+                        foreach (var item in intent["FulfillmentMessages"])
                         {
                             var card = item["Card"];
                             var typing = new FFImageLoading.Maui.CachedImage()
@@ -281,7 +281,7 @@ public partial class Bot : ContentPage
                     }
                     else
                     {
-                        foreach (var item in intenr["FulfillmentMessages"])
+                        foreach (var item in intent["FulfillmentMessages"])
                         {
                             foreach (var message in item["Text"]["Text_"])
                             {
@@ -438,7 +438,7 @@ public partial class Bot : ContentPage
             client.DefaultRequestHeaders.Add("X-App-API-Key", APP_KEY);
             // The question travels in the query string, escaped; the form body is empty. A null
             // question is sent as an empty value.
-            HttpResponseMessage response = await client.PostAsync($"https://lumora.example/api2/Bot?text={Uri.EscapeDataString(text ?? "")}", formContent);
+            await client.PostAsync($"https://lumora.example/api2/Bot?text={Uri.EscapeDataString(text ?? "")}", formContent);
 
         }
         catch

@@ -57,7 +57,7 @@ public class ERaltezoWebViewPage : ContentPage
 		mainLayout.Children.Add(buttonReturn);
 
 		stack = new StackLayout { Orientation = StackOrientation.Vertical, VerticalOptions = LayoutOptions.FillAndExpand };
-		stack.Children.Add((mainLayout));
+		stack.Children.Add(mainLayout);
 
 
 		Content = stack;
@@ -113,13 +113,12 @@ public class ERaltezoWebViewPage : ContentPage
         // and while it is set the Navigated handler leaves the indicator on screen.
         goToApp = false;
 
-        var streamSource = new UrlWebViewSource();
-        streamSource = (UrlWebViewSource)webView.Source;
+        var currentSource = (UrlWebViewSource)webView.Source;
 
         // While the current page is an order or payment step (including the bank page), any
         // request leaving the store domain returns early, before the host filter below can cancel
         // it, so payment redirects keep working.
-        if (streamSource.Url.Contains("raltezo.example/comercio/order") || streamSource.Url.Contains("raltezo.example/comercio/credit_payment_3") || streamSource.Url.Contains("raltezo.example/comercio/validando-pago-3D") || streamSource.Url.Contains("via.banorte.com")) 
+        if (currentSource.Url.Contains("raltezo.example/comercio/order") || currentSource.Url.Contains("raltezo.example/comercio/credit_payment_3") || currentSource.Url.Contains("raltezo.example/comercio/validando-pago-3D") || currentSource.Url.Contains("via.banorte.com")) 
 		{
 			if (e.Url.Contains("raltezo.example") == false)
 			{
@@ -150,11 +149,11 @@ public class ERaltezoWebViewPage : ContentPage
 
 		string baseUrl = "https://raltezo.example/comercio";
         string baseUrlCatalogos = "https://raltezo.example/comercio/catalogos/";
-        string baseUrlsigin = "https://raltezo.example/comercio/login";
+        string baseUrlLogin = "https://raltezo.example/comercio/login";
 		string baseUrlInscription = "https://raltezo.example/afiliate-a-raltezo";
 		string baseUrlApp = "raltezo://com.catalogos.app";
 
-        if (e.Url == baseUrlsigin)
+        if (e.Url == baseUrlLogin)
         {
             goToApp = true;
         }
@@ -281,8 +280,7 @@ public class ERaltezoWebViewPage : ContentPage
             double tamOriginalXs = 54;
             // Reduces to 54 / width, so at a width of 400 the button sits at proportional X 0.135;
             // the ratio shrinks as the view widens.
-            double relXs = tamOriginalXs * 100 / anchoWeb / 100;
-            relX = relXs;
+            relX = tamOriginalXs * 100 / anchoWeb / 100;
             relY = 0;
             if (orientation == DisplayOrientation.Landscape)
             {
@@ -297,8 +295,7 @@ public class ERaltezoWebViewPage : ContentPage
                         }else { move = 90; }
                         // Fixed offset turned into a ratio: 90 at a width of 800 gives 0.1125, and
                         // 105 is used once the width passes 900.
-                        var widthBox = (double)move * 100 / anchoWeb / 100; //es para que podamos ir tipo editando la posicion del padding de la pagina web para el caso del iphone o ipad. 
-                        relX = widthBox;
+                        relX = move * 100 / anchoWeb / 100; //es para que podamos ir tipo editando la posicion del padding de la pagina web para el caso del iphone o ipad. 
                         relY = 0;
                         // Top padding is only set on iOS; Android keeps whatever the stack already
                         // has.

@@ -26,20 +26,20 @@ public class MiRed : ContentPage
         {
             using (WebClient client = new WebClient())
             {
-                CatalogosMovil.Models.UserSetting us = UserSettings.GetSetting("Login");
-                if (us != null)
+                CatalogosMovil.Models.UserSetting login = UserSettings.GetSetting("Login");
+                if (login != null)
                 {
-                    if (us.Status == 1)
+                    if (login.Status == 1)
                     {
                         client.Headers.Remove("X-App-API-Key");
                         client.Headers.Add("X-App-API-Key", APP_KEY);
-                        string email = UserSettings.GetSettingText("User");
+                        string user = UserSettings.GetSettingText("User");
                         string password = UserSettings.GetSettingText("Password");
-                        NameValueCollection valuePairs = new NameValueCollection { { "user", email }, { "password", password } };
-                        byte[] HTMLPage;
+                        NameValueCollection valuePairs = new NameValueCollection { { "user", user }, { "password", password } };
+                        byte[] result;
                         try
                         {
-                            HTMLPage = client.UploadValues("https://tienda.example/api2/Auth", "POST", valuePairs);
+                            result = client.UploadValues("https://tienda.example/api2/Auth", "POST", valuePairs);
                         }
                         catch (WebException)
                         {
@@ -49,8 +49,8 @@ public class MiRed : ContentPage
                             });
                             return;
                         }
-                        string webSitecontent = Encoding.UTF8.GetString(HTMLPage);
-                        string token = Convert.ToString(JArray.Parse("[" + webSitecontent + "]")[0]["access_token"]);
+                        string response = Encoding.UTF8.GetString(result);
+                        string token = Convert.ToString(JArray.Parse("[" + response + "]")[0]["access_token"]);
 
                         if (DeviceInfo.Platform == DevicePlatform.Android)
                         {

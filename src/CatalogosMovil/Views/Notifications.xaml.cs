@@ -41,8 +41,6 @@ public partial class Notifications : ContentPage
         this.SetDynamicResource(BackgroundColorProperty, "SecondaryBackground");
         this.Title = "Notificaciones";
 
-        var login = settings.GetSetting("Login");
-
         if (Connectivity.NetworkAccess == NetworkAccess.Internet)
         {
             var data = LoadData();
@@ -88,7 +86,7 @@ public partial class Notifications : ContentPage
                 HorizontalOptions = LayoutOptions.Center
             };
 
-            actualizar.Clicked += (object e, EventArgs s) =>
+            actualizar.Clicked += (s, e) =>
             {
                 // Repaints this page in place, so a single Notifications page stays on the stack.
                 Paint();
@@ -179,9 +177,9 @@ public partial class Notifications : ContentPage
                     // Mar 2024 9:07 a. m.", with the month abbreviation depending on the current
                     // culture. Any other shape throws here.
                     string[] date = json["CreatedAt"].ToString().Split(' ');
-                    string[] FechaUser = date[0].Split('/');
-                    string[] HoraUser = date[1].Split(':');
-                    DateTime dt = new DateTime(Convert.ToInt32(FechaUser[2]), Convert.ToInt32(FechaUser[1]), Convert.ToInt32(FechaUser[0]));
+                    string[] dateParts = date[0].Split('/');
+                    string[] timeParts = date[1].Split(':');
+                    DateTime dt = new DateTime(Convert.ToInt32(dateParts[2]), Convert.ToInt32(dateParts[1]), Convert.ToInt32(dateParts[0]));
 
                     if ((bool)json["Publica"])
                     {
@@ -192,7 +190,7 @@ public partial class Notifications : ContentPage
                                 Id = Convert.ToInt32(json["Id"].ToString()),
                                 Title = json["Title"].ToString(),
                                 Message = json["Message"].ToString(),
-                                CreatedAt = dt.ToString("dd MMM yyy") + " " + HoraUser[0] + ":" + HoraUser[1] + " " + date[2] + " " + date[3]
+                                CreatedAt = dt.ToString("dd MMM yyy") + " " + timeParts[0] + ":" + timeParts[1] + " " + date[2] + " " + date[3]
                             });
                         }
                     }
@@ -203,7 +201,7 @@ public partial class Notifications : ContentPage
                             Id = Convert.ToInt32(json["Id"].ToString()),
                             Title = json["Title"].ToString(),
                             Message = json["Message"].ToString(),
-                            CreatedAt = dt.ToString("dd MMM yyy") + " " + HoraUser[0] + ":" + HoraUser[1] + " " + date[2] + " " + date[3]
+                            CreatedAt = dt.ToString("dd MMM yyy") + " " + timeParts[0] + ":" + timeParts[1] + " " + date[2] + " " + date[3]
                         });
                     }
                 }
@@ -217,7 +215,7 @@ public partial class Notifications : ContentPage
     {
         var item = (Notification)e.Item;
 
-        string string_url = String.Empty;
+        string url = String.Empty;
 
         ConfirmConfig confirm = new ConfirmConfig();
 
@@ -227,9 +225,9 @@ public partial class Notifications : ContentPage
         {
             var match = regexMatches.Match(item.Message);
 
-            string_url = match.Value;
+            url = match.Value;
             confirm.Title = item.Title;
-            confirm.Message = item.Message + "\n\n¿Desea ir al siguiente enlace?\n" + string_url;
+            confirm.Message = item.Message + "\n\n¿Desea ir al siguiente enlace?\n" + url;
             confirm.OkText = "Sí";
             confirm.CancelText = "No";
             confirm.BackgroundColor = Colors.Gray;
@@ -240,13 +238,13 @@ public partial class Notifications : ContentPage
             {
                 // Because the pattern requires a scheme, every match already contains "http" and
                 // is used as found.
-                if (!string_url.Contains("http"))
+                if (!url.Contains("http"))
                 {
-                    string_url = "https://" + string_url;
+                    url = "https://" + url;
                 }
                 // new Uri throws UriFormatException if the matched text is not a valid absolute
                 // URI; in an async void handler that exception is not caught by any caller.
-                await Launcher.OpenAsync(new Uri(string_url));
+                await Launcher.OpenAsync(new Uri(url));
             }
         }
         else

@@ -94,36 +94,36 @@ public class Pedido : ContentPage
                     foreach (var item in pendings)
                     {
                         
-                        StackLayout layout4 = new StackLayout();
-                        StackLayout layout5 = new StackLayout();
-                        StackLayout layout2 = new StackLayout();
+                        StackLayout columns = new StackLayout();
+                        StackLayout orderLayout = new StackLayout();
+                        StackLayout column = new StackLayout();
                         Button button = new Button();
 
                         Frame frame = new Frame();
                         frame.BackgroundColor = Colors.White;
-                        layout2.Children.Add(new Label { Text = "No. Pedido:", FontSize = 14, TextColor = Colors.Black, Margin = new Thickness(0, 0, 15, 0), FontAttributes = FontAttributes.Bold });
-                        layout2.Children.Add(new Label { Text = item["folio_Pedido"].ToString(), Margin = new Thickness(0, 0, 15, 0), TextColor = Colors.Black, FontSize = 14 });
-                        layout2.Children.Add(new Label { Text = "Fecha", FontSize = 14, TextColor = Colors.Black, Margin = new Thickness(0, 0, 15, 0), FontAttributes = FontAttributes.Bold });
-                        layout2.Children.Add(new Label { Text = item["fecha_Pedido"].ToString(), Margin = new Thickness(0, 0, 15, 0), TextColor = Colors.Black, FontSize = 14 });
+                        column.Children.Add(new Label { Text = "No. Pedido:", FontSize = 14, TextColor = Colors.Black, Margin = new Thickness(0, 0, 15, 0), FontAttributes = FontAttributes.Bold });
+                        column.Children.Add(new Label { Text = item["folio_Pedido"].ToString(), Margin = new Thickness(0, 0, 15, 0), TextColor = Colors.Black, FontSize = 14 });
+                        column.Children.Add(new Label { Text = "Fecha", FontSize = 14, TextColor = Colors.Black, Margin = new Thickness(0, 0, 15, 0), FontAttributes = FontAttributes.Bold });
+                        column.Children.Add(new Label { Text = item["fecha_Pedido"].ToString(), Margin = new Thickness(0, 0, 15, 0), TextColor = Colors.Black, FontSize = 14 });
 
-                        layout4.Children.Add(layout2);
-                        // layout2 is reused for each column. It is replaced after being added so
+                        columns.Children.Add(column);
+                        // The column variable is reused. It is replaced after being added so
                         // that every column gets its own StackLayout.
-                        layout2 = new StackLayout();
-                        layout2.Children.Add(new Label { Text = "Vence", TextColor = Colors.Black, Margin = new Thickness(0, 0, 15, 0), FontSize = 14, FontAttributes = FontAttributes.Bold });
-                        layout2.Children.Add(new Label { Text = item["fecha_Vence"].ToString(), Margin = new Thickness(0, 0, 15, 0), TextColor = Colors.Black, FontSize = 14 });
-                        layout2.Children.Add(new Label { Text = "Por pagar", TextColor = Colors.Black, Margin = new Thickness(0, 0, 15, 0), FontSize = 14, FontAttributes = FontAttributes.Bold });
-                        layout2.Children.Add(new Label { Text = "$" + item["por_pagar"].ToString(), TextColor = Colors.Black, Margin = new Thickness(0, 0, 15, 0), FontSize = 14 });
+                        column = new StackLayout();
+                        column.Children.Add(new Label { Text = "Vence", TextColor = Colors.Black, Margin = new Thickness(0, 0, 15, 0), FontSize = 14, FontAttributes = FontAttributes.Bold });
+                        column.Children.Add(new Label { Text = item["fecha_Vence"].ToString(), Margin = new Thickness(0, 0, 15, 0), TextColor = Colors.Black, FontSize = 14 });
+                        column.Children.Add(new Label { Text = "Por pagar", TextColor = Colors.Black, Margin = new Thickness(0, 0, 15, 0), FontSize = 14, FontAttributes = FontAttributes.Bold });
+                        column.Children.Add(new Label { Text = "$" + item["por_pagar"].ToString(), TextColor = Colors.Black, Margin = new Thickness(0, 0, 15, 0), FontSize = 14 });
 
-                        layout4.Children.Add(layout2);
-                        layout2 = new StackLayout();
-                        layout2.Children.Add(new Label { Text = "Crédito", TextColor = Colors.Black, FontSize = 14, FontAttributes = FontAttributes.Bold });
+                        columns.Children.Add(column);
+                        column = new StackLayout();
+                        column.Children.Add(new Label { Text = "Crédito", TextColor = Colors.Black, FontSize = 14, FontAttributes = FontAttributes.Bold });
                         // The credit text compares against the exact string "true". Any other
                         // value, including a different letter case, shows "No".
-                        layout2.Children.Add(new Label { Text = item["esCredito"].ToString() == "true" ? "Sí" : "No", FontSize = 14 });
-                            layout4.Orientation = StackOrientation.Horizontal;
+                        column.Children.Add(new Label { Text = item["esCredito"].ToString() == "true" ? "Sí" : "No", FontSize = 14 });
+                            columns.Orientation = StackOrientation.Horizontal;
 
-                        layout4.HorizontalOptions = LayoutOptions.CenterAndExpand;
+                        columns.HorizontalOptions = LayoutOptions.CenterAndExpand;
 
                         button.Text = "Paga ya";
                         // The handler captures this loop's item, so each button opens the payment
@@ -141,7 +141,7 @@ public class Pedido : ContentPage
                             var result = await UserDialogs.Instance.ConfirmAsync(confirmConfig);
                             if (result)
                             {
-                                string userToken = userService.GetUserToken();
+                                userService.GetUserToken();
 
                                 // The payment URL is built from the order id and the order's own
                                 // token taken from the server response. Both values are placed in
@@ -156,12 +156,12 @@ public class Pedido : ContentPage
                         button.BorderColor = Colors.Black;
                         button.TextColor = Colors.Black;
                         button.CornerRadius = 0;
-                        layout2.HorizontalOptions = LayoutOptions.StartAndExpand;
-                        layout2.Children.Add(button);
+                        column.HorizontalOptions = LayoutOptions.StartAndExpand;
+                        column.Children.Add(button);
 
-                        layout4.Children.Add(layout2);
-                        layout5.Children.Add(layout4);
-                        frame.Content = layout5;
+                        columns.Children.Add(column);
+                        orderLayout.Children.Add(columns);
+                        frame.Content = orderLayout;
                         layout.Children.Add(frame);
                     }
 
@@ -180,7 +180,7 @@ public class Pedido : ContentPage
         }
         else
         {
-            StackLayout layout2 = new StackLayout();
+            StackLayout offlineLayout = new StackLayout();
             Button button = new Button();
             button.Text = "Reintentar";
             // Retry runs GetPays again on a worker thread. That call rebuilds the whole page and
@@ -197,9 +197,9 @@ public class Pedido : ContentPage
             button.TextColor = Colors.White;
             button.VerticalOptions = LayoutOptions.StartAndExpand;
             button.HorizontalOptions = LayoutOptions.Center;
-            layout2.Children.Add(new Label { Text = "Pedidos pendientes no disponibles sin internet.", HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, TextColor = Colors.Black });
-            layout2.Children.Add(button);
-            layout.Children.Add(layout2);
+            offlineLayout.Children.Add(new Label { Text = "Pedidos pendientes no disponibles sin internet.", HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, TextColor = Colors.Black });
+            offlineLayout.Children.Add(button);
+            layout.Children.Add(offlineLayout);
         }
 
         // A stored barcode decides whether the payment methods section is shown. When it is empty,
@@ -209,8 +209,8 @@ public class Pedido : ContentPage
             layout.Children.Add(new Label { Text = "Métodos de pago", FontSize = 25, TextColor = Color.FromHex("7a2953"), Padding = 10 });
             
             StackLayout layoutMetodosPago = new StackLayout();
-            Frame frame1 = new Frame();//PAYNET
-            frame1.BackgroundColor = Colors.White;
+            Frame framePaynet = new Frame();
+            framePaynet.BackgroundColor = Colors.White;
             StackLayout layoutPaynet = new StackLayout();
             layoutPaynet.Padding = new Thickness(5, 5, 5, 5);
             layoutPaynet.Children.Add(new Label { Text = "PAYNET" , TextColor = Colors.Black, FontSize = 24 });
@@ -260,9 +260,9 @@ public class Pedido : ContentPage
             TapGestureRecognizer tapGestureWA = new TapGestureRecognizer();
             // The WhatsApp handler opens a chat with the tapped label's number.
             tapGestureWA.Tapped += helperFunctions.OpenWhatsApp;
-            Label labelWAs = new Label { Text = "33-0000-0000", FontSize = 13, TextColor = Colors.Blue };
-            labelWAs.GestureRecognizers.Add(tapGestureWA);
-            layoutPayNetWA.Children.Add(labelWAs);
+            Label labelWhatsApp = new Label { Text = "33-0000-0000", FontSize = 13, TextColor = Colors.Blue };
+            labelWhatsApp.GestureRecognizers.Add(tapGestureWA);
+            layoutPayNetWA.Children.Add(labelWhatsApp);
 
             layoutPaynet.Children.Add(layoutPayNetWA);
             
@@ -270,9 +270,9 @@ public class Pedido : ContentPage
 
 
 
-            frame1.Content = layoutPaynet;
-            Frame frame2 = new Frame();//BANAMEX
-            frame2.BackgroundColor = Colors.White;
+            framePaynet.Content = layoutPaynet;
+            Frame frameBanamex = new Frame();
+            frameBanamex.BackgroundColor = Colors.White;
             StackLayout layoutBanamex = new StackLayout();
             StackLayout layoutCuentaBanamexes = new StackLayout();
             StackLayout layoutCuentaBanamex = new StackLayout();
@@ -301,10 +301,10 @@ public class Pedido : ContentPage
 
 
             layoutBanamex.Children.Add(layoutCuentaBanamexes);
-            frame2.Content = layoutBanamex;
+            frameBanamex.Content = layoutBanamex;
 
-            Frame frame3 = new Frame();//TRANSFERENCIAS
-            frame3.BackgroundColor = Colors.White;
+            Frame frameTransfer = new Frame();
+            frameTransfer.BackgroundColor = Colors.White;
 
             StackLayout layoutTransfer = new StackLayout();
             StackLayout layoutTransferCuenta = new StackLayout();
@@ -331,13 +331,13 @@ public class Pedido : ContentPage
             
 
             layoutTransfer.Children.Add(layoutTransferCuenta);
-            frame3.Content = layoutTransfer;
+            frameTransfer.Content = layoutTransfer;
 
             // The section order on screen follows this add order: store payment, bank deposit,
             // then transfer.
-            layoutMetodosPago.Children.Add(frame1);
-            layoutMetodosPago.Children.Add(frame2);
-            layoutMetodosPago.Children.Add(frame3);
+            layoutMetodosPago.Children.Add(framePaynet);
+            layoutMetodosPago.Children.Add(frameBanamex);
+            layoutMetodosPago.Children.Add(frameTransfer);
             layout.Children.Add(layoutMetodosPago);
         }
         else
@@ -346,23 +346,14 @@ public class Pedido : ContentPage
 
         }
 
-        try
+        // The page tree is built off the main thread. Only the final assignment to Content is
+        // marshalled to the UI thread.
+        scrollView.Content = layout;
+        MainThread.BeginInvokeOnMainThread(() =>
         {
+            Content = scrollView;
 
-            // The page tree is built off the main thread. Only the final assignment to Content is
-            // marshalled to the UI thread.
-            scrollView.Content = layout;
-            MainThread.BeginInvokeOnMainThread(() =>
-            {
-                Content = scrollView;
-
-            });
-        }
-        catch (Exception)
-        {
-
-            throw;
-        }
+        });
         
 
         

@@ -130,7 +130,6 @@ namespace CatalogosMovil.Views
         {
             goToApp = false;
 
-            var src = (UrlWebViewSource)webView.Source;
             // While the current page is an order, payment or 3-D Secure step, any request that
             // leaves the site returns at once without being cancelled, so the bank's pages can
             // load and none of the checks below run.
@@ -162,7 +161,6 @@ namespace CatalogosMovil.Views
             string baseUrlCatalogos = baseUrlSite + "/catalogos/";
             string baseUrlLogout = baseUrlSite + "/logout";
             string baseUrlLogin = baseUrlSite + "/login";
-            string baseUrl = baseUrlSite;
             string baseUrlInscription = baseUrlSite + "/afiliate-a-raltezo";
             string baseUrlApp = "raltezo://com.catalogos.app";
             if (e.Url == baseUrlLogin)
@@ -185,7 +183,7 @@ namespace CatalogosMovil.Views
                 goToApp = true;
                 logout = true;
                 // Clears the stored cookies so the next visit does not restore the closed session.
-                Preferences.Set("SavedCookies", (string)null);
+                Preferences.Set("SavedCookies", null);
             }
 
             if (e.Url == baseUrlInscription)

@@ -75,7 +75,7 @@ public class RecoverPassword : ContentPage
         login.TextColor = Microsoft.Maui.Graphics.Colors.Gray;
         login.FontAttributes = FontAttributes.Bold;
 
-        login.Clicked += async (e, s) =>
+        login.Clicked += async (s, e) =>
         {
             await Shell.Current.GoToAsync("//tabbar/LoginShop");
         };

@@ -68,9 +68,8 @@ public partial class User : ContentPage
                 await userService.UpdatePhotoProfileAsync(responseString);
             }
         }
-        catch(Exception ex)
+        catch (Exception)
         {
-            _ = ex;
             Controls.UserDialogs.Maui.UserDialogs.Instance.Alert("Ocurrio un error inesperado", "Error", "Ok");
         }
     }
@@ -115,9 +114,8 @@ public partial class User : ContentPage
             };
             cropper.Show(this, photo.FullPath);
         }
-        catch (Exception ex)
+        catch (Exception)
         {
-            _ = ex;
             await Task.Run(() => Controls.UserDialogs.Maui.UserDialogs.Instance.Alert("Por favor de todos los permiso a la aplicación, para su correcto funcionamiento", "Error", "Aceptar"));
             return;
         }
@@ -161,9 +159,8 @@ public partial class User : ContentPage
             };
             cropper.Show(this, path);
         }
-        catch (Exception ex)
+        catch (Exception)
         {
-            _ = ex;
             await Task.Run(() => Controls.UserDialogs.Maui.UserDialogs.Instance.Alert("Por favor de todos los permiso a la aplicación, para su correcto funcionamiento", "Error", "Aceptar"));
             return;
         }
@@ -195,19 +192,19 @@ public partial class User : ContentPage
 
     public async Task PaintAsync()
     {
-        var export = await Permissions.CheckStatusAsync<Permissions.StorageWrite>();
-        if (export == PermissionStatus.Denied)
+        var status = await Permissions.CheckStatusAsync<Permissions.StorageWrite>();
+        if (status == PermissionStatus.Denied)
         {
             // Permission requests must be shown from the UI thread, so this call is marshalled
             // there even though PaintAsync runs in the background. Only a Denied status triggers a
             // request; any other status is left as it is.
-            await MainThread.InvokeOnMainThreadAsync(async () => export = await Permissions.RequestAsync<Permissions.StorageWrite>());
+            await MainThread.InvokeOnMainThreadAsync(async () => status = await Permissions.RequestAsync<Permissions.StorageWrite>());
         }
         ScrollView scrollView;
         StackLayout stackLayout;
         Label labelMessage, lblDistributor, lblCelular, lblDateBirth, lblEmail, lblEstatus, lblName, lblCategory, lblCelularTitle, lblEmailTitle, lblDateBirthTitle;
         Button btnLogout;
-        Microsoft.Maui.Controls.Image imageError;
+        Microsoft.Maui.Controls.Image imageCategory;
         scrollView = new ScrollView();
         stackLayout = new StackLayout();
         labelMessage = new Label();
@@ -234,7 +231,7 @@ public partial class User : ContentPage
         btnLogout.TextColor = Colors.Black;
         btnLogout.CornerRadius = 0;
 
-        imageError = new Image();
+        imageCategory = new Image();
 
         // An empty Avatar setting, no internet access or a failed download falls back to the bundled
         // profile_icon.png. The download here is synchronous and runs on the worker thread that
@@ -275,8 +272,6 @@ public partial class User : ContentPage
         lblCategory.SetDynamicResource(Microsoft.Maui.Controls.Label.StyleProperty, "LabelNormalStyle");
         lblDateBirth.SetDynamicResource(Microsoft.Maui.Controls.Label.StyleProperty, "LabelNormalStyle");
 
-        settings.GetSetting("Login");
-        settings.GetAll();
         stackLayout.Padding = new Thickness(30, 30, 30, 0);
 
 
@@ -293,7 +288,7 @@ public partial class User : ContentPage
             gridAvatar.WidthRequest = 150;
             gridAvatar.VerticalOptions = LayoutOptions.Start;
             gridAvatar.HorizontalOptions = LayoutOptions.Center;
-            Image imageAvatar = new Image(); // clase para cargar la foto
+            Image imageCamera = new Image(); // clase para cargar la foto
             ActivityIndicator activityIndicator = new ActivityIndicator();
             activityIndicator.VerticalOptions = LayoutOptions.Center;
             activityIndicator.HorizontalOptions = LayoutOptions.Center;
@@ -323,19 +318,16 @@ public partial class User : ContentPage
 
             }
 
-            // imageAvatar carries the tap handler that opens the change-photo sheet.
-            imageAvatar.GestureRecognizers.Add(gestureRecognizer);
-            imageAvatar.VerticalOptions = LayoutOptions.End;
-            imageAvatar.HorizontalOptions = LayoutOptions.End;
-            imageAvatar.HeightRequest = 40;
-            imageAvatar.WidthRequest = 40;
-            imageAvatar.Source = "camera.png";
+            // imageCamera carries the tap handler that opens the change-photo sheet.
+            imageCamera.GestureRecognizers.Add(gestureRecognizer);
+            imageCamera.VerticalOptions = LayoutOptions.End;
+            imageCamera.HorizontalOptions = LayoutOptions.End;
+            imageCamera.HeightRequest = 40;
+            imageCamera.WidthRequest = 40;
+            imageCamera.Source = "camera.png";
             gridAvatar.Children.Add(activityIndicator);
             gridAvatar.Children.Add(image);
-            gridAvatar.Children.Add(imageAvatar);
-
-            NetworkAccess accessType = Connectivity.NetworkAccess;
-
+            gridAvatar.Children.Add(imageCamera);
 
             image.Margin = new Thickness(0, 0, 0, 10);
             image.Aspect = Aspect.AspectFit;
@@ -362,13 +354,12 @@ public partial class User : ContentPage
             { 
                 try
                 {
-                    string[] datebd = birthday.Substring(0, 10).Trim().Split('/');
-                    DateTime dt1 = new DateTime(Convert.ToInt32(datebd[2]), Convert.ToInt32(datebd[1]), Convert.ToInt32(datebd[0]));
-                    birthday = dt1.ToString("dd/MM/yyyy");
+                    string[] dateParts = birthday.Substring(0, 10).Trim().Split('/');
+                    DateTime date = new DateTime(Convert.ToInt32(dateParts[2]), Convert.ToInt32(dateParts[1]), Convert.ToInt32(dateParts[0]));
+                    birthday = date.ToString("dd/MM/yyyy");
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    _ = ex;
                 }
             }
             else 
@@ -394,43 +385,43 @@ public partial class User : ContentPage
 
 
             // The category text must match one of these strings exactly, including case and
-            // spacing. Any other value leaves imageError without a source, so no badge is shown.
+            // spacing. Any other value leaves imageCategory without a source, so no badge is shown.
             // Both "Distribuidora Master" and "Distribuidora Master Jr" use afiliadamaster.png.
             switch (settings.GetSettingText("Category"))
             {
                 case "Distribuidora":
-                    imageError.Source = "icono_afiliada.png";
+                    imageCategory.Source = "icono_afiliada.png";
                     break;
                 case "Empresaria Elite":
-                    imageError.Source = "empresariaelite.png";
+                    imageCategory.Source = "empresariaelite.png";
                     break;
                 case "Distribuidora Master":
-                    imageError.Source = "afiliadamaster.png";
+                    imageCategory.Source = "afiliadamaster.png";
                     break;
                 case "Empresaria":
-                    imageError.Source = "empresaria.png";
+                    imageCategory.Source = "empresaria.png";
                     break;
                 case "Distribuidora Plus":
-                    imageError.Source = "afiliadaplus.png";
+                    imageCategory.Source = "afiliadaplus.png";
                     break;
                 case "Distribuidora Pre Master":
-                    imageError.Source = "afiliadapremaster.png";
+                    imageCategory.Source = "afiliadapremaster.png";
                     break;
                 case "Empresaria Platino":
-                    imageError.Source = "platino.png";
+                    imageCategory.Source = "platino.png";
                     break;
                 case "Distribuidora Master Jr":
-                    imageError.Source = "afiliadamaster.png";
+                    imageCategory.Source = "afiliadamaster.png";
                     break;
             }
-            imageError.WidthRequest = 60;
-            imageError.HeightRequest = 60;
+            imageCategory.WidthRequest = 60;
+            imageCategory.HeightRequest = 60;
 
             StackLayout stackImagen = new StackLayout();
             var stackImageNameNumber = new StackLayout();
 
             stackImagen.Orientation = StackOrientation.Horizontal;
-            stackImagen.Children.Add(imageError);
+            stackImagen.Children.Add(imageCategory);
             stackImageNameNumber.Children.Add(lblName);
             stackImageNameNumber.Children.Add(lblCategory);
             stackImageNameNumber.VerticalOptions = LayoutOptions.Center;
@@ -485,8 +476,8 @@ public partial class User : ContentPage
                 externalFont = "FontAwesome5Solid.otf#Regular";
             }
 
-            var gestureRecognizer2 = new TapGestureRecognizer();
-            gestureRecognizer2.Tapped += async (s, e) =>
+            var shareGestureRecognizer = new TapGestureRecognizer();
+            shareGestureRecognizer.Tapped += async (s, e) =>
             {
                 // The HUD show and hide calls are run through Task.Run, so the share sheet is
                 // awaited between them and the HUD covers the whole time the share request is
@@ -509,17 +500,17 @@ public partial class User : ContentPage
             };
 
             stackLayout.Children.Add(new Label { Text = "Link para mis inscripciones", FontSize = 20, Margin = new Thickness(0, 10, 0, 5) });
-            StackLayout stackCoJo = new StackLayout
+            StackLayout stackShareLink = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
                 Padding = 10,
                 Margin = new Thickness(0, 0, 0, 5),
                 BackgroundColor = Microsoft.Maui.Graphics.Color.FromArgb("f1f1f1"),
-                GestureRecognizers = { gestureRecognizer2 }
+                GestureRecognizers = { shareGestureRecognizer }
             };
-            stackCoJo.Children.Add(new Label { Text = "Toca aquí para compartir tu link ", FontSize = 15, TextColor = Colors.Black, FontAttributes = FontAttributes.Bold });
-            stackCoJo.Children.Add(new Label { FontFamily = externalFont, Text = "\uf0c5", FontSize = 15, TextColor = Colors.Black, FontAttributes = FontAttributes.Bold, HorizontalTextAlignment = TextAlignment.End });
-            stackLayout.Children.Add(stackCoJo);
+            stackShareLink.Children.Add(new Label { Text = "Toca aquí para compartir tu link ", FontSize = 15, TextColor = Colors.Black, FontAttributes = FontAttributes.Bold });
+            stackShareLink.Children.Add(new Label { FontFamily = externalFont, Text = "\uf0c5", FontSize = 15, TextColor = Colors.Black, FontAttributes = FontAttributes.Bold, HorizontalTextAlignment = TextAlignment.End });
+            stackLayout.Children.Add(stackShareLink);
 
 
             stackLayout.Children.Add(new Label { Text = "Mi tarjeta de presentación", FontSize = 20, Margin = new Thickness(0, 10, 0, 5) });
@@ -585,8 +576,8 @@ public partial class User : ContentPage
         // ECC level L is the lowest error correction QRCoder offers, which keeps the symbol least
         // dense for a given URL. GetGraphic(20) draws each module as 20 pixels, so for example a
         // 25-module code becomes a 500-pixel PNG before it is scaled down to the 250-unit image.
-        var qrBytes = new QRCodeGenerator().CreateQrCode(codeValue, QRCodeGenerator.ECCLevel.L);
-        var qrCodeBytes = new PngByteQRCode(qrBytes).GetGraphic(20);
+        var qrCodeData = new QRCodeGenerator().CreateQrCode(codeValue, QRCodeGenerator.ECCLevel.L);
+        var qrCodeBytes = new PngByteQRCode(qrCodeData).GetGraphic(20);
         return ImageSource.FromStream(() => new MemoryStream(qrCodeBytes));
     }
 
