@@ -2,7 +2,7 @@ namespace CatalogosMovil.Interfaces
 {
     public interface ICookie
     {
-        void RemoveCookie(string topic);
+        void RemoveCookie(string url);
         void GetCookie(string url);
         void LoadCookie(string url);
     }

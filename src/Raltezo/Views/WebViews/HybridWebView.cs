@@ -23,14 +23,14 @@ public class HybridWebView : WebView
 
     private SqliteServiceSettings _sqliteServiceSettings;
 
-    public HybridWebView(int testInt)
+    public HybridWebView(int catalogId)
     {
         _sqliteService = new SqliteService();
         APP_KEY = new HelperFunctions().APP_KEY;
         _sqliteServiceSettings = new SqliteServiceSettings();
 
-        var catalog = _sqliteService.GetById(testInt);
-        string page = _sqliteService.GetPage(testInt);
+        var catalog = _sqliteService.GetById(catalogId);
+        string page = _sqliteService.GetPage(catalogId);
 
         if (Connectivity.NetworkAccess == NetworkAccess.Internet)
         {
@@ -73,18 +73,12 @@ public class HybridWebView : WebView
             }
         }
 
-        string loader = "";
-        string jquery = "";
-        string modernizr = "";
-        string hash = "";
-        string touchSwipe = "";
-        string flipbookScripts = "";
-        loader = "file:///android_asset/css/loader.css";
-        jquery = "file:///android_asset/js/jquery.min.1.7.js";
-        modernizr = "file:///android_asset/js/modernizr.2.5.3.min.js";
-        hash = "file:///android_asset/lib/hash.js";
-        touchSwipe = "file:///android_asset/js/jquery.touchSwipe.min.js";
-        flipbookScripts = "file:///android_asset/js/flipbookScripts.js";
+        string loader = "file:///android_asset/css/loader.css";
+        string jquery = "file:///android_asset/js/jquery.min.1.7.js";
+        string modernizr = "file:///android_asset/js/modernizr.2.5.3.min.js";
+        string hash = "file:///android_asset/lib/hash.js";
+        string touchSwipe = "file:///android_asset/js/jquery.touchSwipe.min.js";
+        string flipbookScripts = "file:///android_asset/js/flipbookScripts.js";
 
         string html =
             $"<!doctype html>" +

@@ -7,7 +7,7 @@ namespace CatalogosMovilMaui.Platforms.Android.Dependency;
 
 internal class CookieService : ICookie
 {
-    public void RemoveCookie(string topic)
+    public void RemoveCookie(string url)
     {
         CookieManager.Instance.RemoveAllCookies(default);
         CookieManager.Instance.Flush();
