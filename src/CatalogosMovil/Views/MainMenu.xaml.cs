@@ -33,7 +33,7 @@ public partial class MainMenu : ContentPage
         var catalogs = _sqliteService.GetAll();
         if (DeviceInfo.Platform == DevicePlatform.iOS && catalogs.Count > 0)
         {
-            if (!_sqliteService.GetAll()[0].LocalUrl.Contains(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments)))
+            if (!catalogs[0].LocalUrl.Contains(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments)))
             {
                 _sqliteService.TruncateDB();
                 _sqliteServicePromotions.TruncateDB();
